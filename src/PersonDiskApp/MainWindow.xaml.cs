@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using System.IO;
-using CSOFT_Dialog;
 using IWshRuntimeLibrary;
 using Newtonsoft.Json.Linq;
 using System.Collections;
@@ -12,11 +11,8 @@ using System.Web.Script.Serialization;
 using System.Web;
 using Newtonsoft.Json;
 using ListViewLayoutManager;
-using DrectSoft.WorkComputer;
 using System.Windows.Interop;
 using System.ComponentModel;
-using lancoo.cp.sysmanager.filemanager;
-using lancoo.cp.basic.sysbaseclass;
 using PersonDiskApp;
 
 namespace PersonDiskApp

@@ -231,7 +231,7 @@ namespace PersonDiskApp
 
             //查询全部文件夹
             string parameters = "method=GetAllFolderInfoForCS&token=" + PublicClass.userInfo.Token + "&params=";
-            MainFolderInfo[] folderResult = DataHandle.CommonRequest<MainFolderInfo>(parameters);
+            IList<MainFolderInfo> folderResult = DataHandle.CommonRequest<MainFolderInfo>(parameters);
             array_folder = folderResult[0].Data;
             root.Nodes = GetNodeList("", array_folder);
 

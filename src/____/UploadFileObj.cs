@@ -108,7 +108,7 @@ namespace PersonDiskApp
         /// <summary>
         /// 文件信息
         /// </summary>
-        public FileInfo File { get; set; }
+        public System.IO.FileInfo File { get; set; }
 
         /// <summary>
         /// 父级ID

@@ -22,19 +22,8 @@ namespace PersonDiskApp
 {
     public partial class MainWindow : Window
     {
-        private Rect rcnormal;
-        private OnlineUser login = new OnlineUser(); //专属登录
-        private int evTransport = 1;                //当前传输界面的状态：1上传；2上传完成；3下载；4下载完成
-        private int interfaceType = 1;              //当前界面状态：1最小；2最大
         private int showMode = 1;                   //1列表，2平铺
-        private ObservableCollection<FileInfo> cbList = new ObservableCollection<FileInfo>();   //列表界面数据集
-        private ObservableCollection<FileInfo> cbTiling = new ObservableCollection<FileInfo>();  //平铺界面数据集
-        private ObservableCollection<UploadFileInfo> uploadFilesList = new ObservableCollection<UploadFileInfo>();  //上传列表数据集
-        private ObservableCollection<DownFileInfo> downFilesList = new ObservableCollection<DownFileInfo>();        //下载列表数据集
-        private ObservableCollection<FinishFileInfo> finishFilesList = new ObservableCollection<FinishFileInfo>();  //上传/下载历史数据集
-        public static IList<FileInfo> operateFiles;       //操作的文件集合
 
-        private static MessageBoxWindow mbWindow;
 
         #region 初始化对象与页面加载数据
         /// <summary>

@@ -17,8 +17,6 @@ using System.Web.Script.Serialization;
 using System;
 using Microsoft.Win32.SafeHandles;
 
-using Code.Winform;
-using MouseEvent;
 using Newtonsoft.Json;
 
 namespace PersonDiskApp
@@ -65,8 +63,6 @@ namespace PersonDiskApp
         //筛选标记（全部=1，图片=2,文档=3,视频=4,音频=5，其他=6）
         private int selectIndex = 1;
 
-        //页面展示方式(默认是列表展示如果是0则是平铺展示)
-        private int showMode = 2;
 
         #endregion
 

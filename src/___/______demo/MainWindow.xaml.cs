@@ -9,10 +9,7 @@ using System.Windows.Media.Effects;
 using System.IO;
 using System.Collections;
 using System.Windows.Threading;
-using CsLoginClientNew;
 using PersonDiskApp;
-using lancoo.Cp.BasicReturn;
-using IvyFEIEDrag;
 
 namespace PersonDiskApp
 {

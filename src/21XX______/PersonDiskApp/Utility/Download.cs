@@ -299,7 +299,7 @@ namespace PersonDiskApp
             long offset = 0;
             if (File.Exists(localPath))
             {
-                FileInfo fileInfo = new FileInfo(localPath);
+                System.IO.FileInfo fileInfo = new System.IO.FileInfo(localPath);
                 try
                 {
                     offset = fileInfo.Length;
@@ -331,7 +331,7 @@ namespace PersonDiskApp
             string localPath = string.Format("{0}\\{1}.{2}", file.DirPath, file.FileName, "part");
             string newPath = string.Format("{0}\\{1}", file.DirPath, file.FileName);
             Thread.Sleep(100);
-            FileInfo sourceInfo = new FileInfo(localPath);
+            System.IO.FileInfo sourceInfo = new System.IO.FileInfo(localPath);
             try
             {
                 if (File.Exists(newPath))
@@ -489,7 +489,7 @@ namespace PersonDiskApp
             {
                 return -1;
             }
-            FileInfo fileInfo = new FileInfo(localPath);
+            System.IO.FileInfo fileInfo = new System.IO.FileInfo(localPath);
             double percent = Math.Min(100, ((double)Math.Round(Convert.ToDecimal(fileInfo.Length) / file.FileSize, 4) * 100));
             //当前文件下载大小 变更 
             totalDownSize = totalDownSize - file.DownSize + fileInfo.Length;

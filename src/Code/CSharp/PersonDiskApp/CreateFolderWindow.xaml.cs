@@ -5,6 +5,19 @@ using System.Windows.Input;
 namespace PersonDiskApp
 {
     /// <summary>
+    /// 文件夹操作返回标记
+    /// </summary>
+    public enum ErrorFlag
+    {
+        exception = -1,
+        serviceErr = 0,
+        success = 1,
+        newFolderRename = 2,
+        tokenExp = 3,
+        canotUseParticular = 11,
+        canotEmpty = 12
+    }
+    /// <summary>
     /// CreateFolderWindow.xaml 的交互逻辑
     /// </summary>
     public partial class CreateFolderWindow : Window

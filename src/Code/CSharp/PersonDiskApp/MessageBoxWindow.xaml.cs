@@ -7,6 +7,13 @@ using System.Windows.Media.Imaging;
 namespace PersonDiskApp
 {
     /// <summary>
+    /// 提示框类型：1确定和取消，2仅确定
+    /// </summary>
+    public enum MessageBoxType
+    {
+        SureAndCancel = 1
+    }
+    /// <summary>
     /// MessageBoxWindow.xaml 的交互逻辑
     /// </summary>
     public partial class MessageBoxWindow : Window

@@ -20,7 +20,6 @@ using Microsoft.Win32;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using System.Net.Sockets;
-using PersonDiskApp.DDL;
 
 namespace PersonDiskApp
 {

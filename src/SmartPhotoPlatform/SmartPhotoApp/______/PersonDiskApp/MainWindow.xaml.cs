@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using LanvoLinLoginV22;
 using norraren.cp.basic;
 
 namespace PersonDiskApp
