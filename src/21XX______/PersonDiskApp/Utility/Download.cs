@@ -154,7 +154,7 @@ namespace PersonDiskApp
                         DirPath = tempFile.DirPath
                     });
                     tempFile.FileID = tempFile.FileID + "Temp";
-                    tempFile.State = "Delete";
+                    tempFile.State = "DELETE";
                 }
                 else
                 {
@@ -388,7 +388,7 @@ namespace PersonDiskApp
             filePath = "";
 
             #region 删除当前下载文件
-            if (file != null && file.State.Equals("SENDING"))
+            if (file != null && file.FileID.Equals(fileID) && file.State.Equals("SENDING"))
             {
                 interrupt = true;
                 try

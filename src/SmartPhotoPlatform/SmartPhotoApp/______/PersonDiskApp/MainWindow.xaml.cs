@@ -613,6 +613,7 @@ namespace PersonDiskApp
             this.navList.Clear();
 
             //插入新的操作
+            PublicClass.step++;
             PublicClass.AddOperateTrack(PublicClass.step, 3, "", -1, this.tbSearch.Text, PublicClass.pageIndex, this.showMode, null);
 
             this.listPath.Visibility = System.Windows.Visibility.Hidden;
