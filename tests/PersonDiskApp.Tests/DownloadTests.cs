@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using PersonDiskApp;
+using Xunit;
+
+namespace PersonDiskApp.Tests
+{
+    /// <summary>Downloads through Download's queue and the client's resumable GET, and the rules they rest on</summary>
+    public class DownloadTests : DiskTest
+    {
+        public DownloadTests(Disk disk) : base(disk) { }
+
+        private FileInfo Uploaded(string name, int size)
+        {
+            UploadAll(LocalFile(name, size));
+            return List(folder).Data[0].FileList.Single(f => f.FileName == name);
+        }
+
+        // the row button's download into dir: Download.InsertFileInfo, and the worker taking it as its current file
+        private DownloadFile Queue(string dir, FileInfo listed)
+        {
+            Download.InsertFileInfo(dir, listed.FileID, listed.FilePath, listed.FileName, listed.FileSize, listed.FileType);
+            return Download.file = Download.filesList.Last();
+        }
+
+        [Fact]
+        public void Download_AListedFileArrivesWhole()
+        {
+            FileInfo listed = Uploaded("d.bin", Upload.chunkSize + 5);
+            string dir = Path.Combine(local, "down");
+            DownloadFile file = Queue(dir, listed);
+            SendCurrentDownload();
+            Assert.Equal("SUCCESS", file.State);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(local, "d.bin")), File.ReadAllBytes(dir + "\\d.bin"));
+            Assert.False(File.Exists(dir + "\\d.bin.part"));
+            Assert.Equal(100, Download.Progress());
+        }
+
+        [Fact]
+        public void Download_ASecondRunAppendsToThePartFromItsLength()
+        {
+            FileInfo listed = Uploaded("r.bin", 1000);
+            byte[] bytes = File.ReadAllBytes(Path.Combine(local, "r.bin"));
+            string dir = Path.Combine(local, "down");
+            File.WriteAllBytes(dir + "\\r.bin.part", bytes.Take(250).ToArray());
+            Queue(dir, listed);
+            Assert.Equal(25, Download.Progress());
+            SendCurrentDownload();
+            Assert.Equal(bytes, File.ReadAllBytes(dir + "\\r.bin"));
+        }
+
+        [Fact]
+        public void Download_NextToASameNamedLocalFileIsNamedWithANumber()
+        {
+            FileInfo listed = Uploaded("s.txt", 10);
+            string dir = Path.Combine(local, "down");
+            File.WriteAllText(dir + "\\s.txt", "mine");
+            Queue(dir, listed);
+            SendCurrentDownload();
+            Assert.Equal("mine", File.ReadAllText(dir + "\\s.txt"));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(local, "s.txt")), File.ReadAllBytes(dir + "\\s(1).txt"));
+        }
+
+        [Fact]
+        public void Download_TheServerRefusesEndsInError()
+        {
+            DownloadFile file = Queue(Path.Combine(local, "down"), new FileInfo { FileID = "x", FilePath = "u1/none.txt", FileName = "none.txt", FileSize = 5, FileType = 1 });
+            SendCurrentDownload();
+            Assert.Equal("ERROR", file.State);
+        }
+
+        [Fact]
+        public void Delete_RemovesTheAskedFileAndItsPartAndLeavesTheCurrentDownload()
+        {
+            string dir = Path.Combine(local, "down");
+            DownloadFile other = Queue(dir, new FileInfo { FileID = "o", FilePath = "u1/o.txt", FileName = "o.txt", FileSize = 5, FileType = 1 });
+            DownloadFile current = Queue(dir, new FileInfo { FileID = "c", FilePath = "u1/c.txt", FileName = "c.txt", FileSize = 7, FileType = 1 });
+            current.State = "SENDING";
+            File.WriteAllText(dir + "\\o.txt.part", "ab");
+            string part;
+            Download.Delete("o", out part);
+            PublicClass.DeleteLocalTempFile(part);
+            Assert.False(File.Exists(dir + "\\o.txt.part"));
+            Assert.Equal(new[] { current }, Download.filesList);
+            Assert.Equal("SENDING", current.State);
+            Assert.Equal(new[] { "c" }, DataHandle.GetStoreDownFile().Select(f => f.FileID));
+            Assert.Equal(7, Download.totalSize);
+        }
+
+        [Fact]
+        public void Start_ForAFileRequeuedWhileDownloading_DropsTheStaleCopyWhenTheQueueEnds()
+        {
+            DownloadFile paused = Queue(Path.Combine(local, "down"), new FileInfo { FileID = "p", FilePath = "u1/p.txt", FileName = "p.txt", FileSize = 5, FileType = 1 });
+            paused.State = "INTERRUPT";
+            Download.downloadState = "DOWNLOADING";
+            Download.Start("p");
+            Assert.Equal(new[] { "pTemp", "p" }, Download.filesList.Select(f => f.FileID));
+            Assert.Equal(new[] { "DELETE", "INQUEUE" }, Download.filesList.Select(f => f.State));
+            Download.filesList[1].State = "SUCCESS";
+            Download.Finished();
+            Assert.Empty(Download.filesList);
+        }
+    }
+}
