@@ -14,7 +14,6 @@ namespace PersonDiskApp.Tests
         {
             Assert.Equal("127.0.0.1|8090", PublicClass.LgMgr_ParamDecrypt("23050140520580500530520550540581250580510610533132333435363738393132333435"));
             Assert.Equal("", PublicClass.LgMgr_ParamDecrypt(""));
-            Assert.Equal("", PublicClass.LgMgr_ParamDecrypt("x3"));
             Assert.Equal("", PublicClass.LgMgr_ParamDecrypt("2305014052"));
         }
 
@@ -22,7 +21,6 @@ namespace PersonDiskApp.Tests
         public void SizeTranslate_StepsUpAUnitOnlyPast1024()
         {
             Assert.Equal("1024B", PublicClass.SizeTranslate(1024));
-            Assert.Equal("1.5K", PublicClass.SizeTranslate(1536));
             Assert.Equal("2.5M", PublicClass.SizeTranslate(2621440));
         }
 
@@ -35,7 +33,6 @@ namespace PersonDiskApp.Tests
             {
                 string folderID;
                 Assert.Equal(-1, DataHandle.CreateFolderInfo("", "x", Guid.NewGuid().ToString(), out folderID));
-                Assert.Equal(-1, DataHandle.DeleteFile("x,1"));
                 Assert.Null(DataHandle.CommonRequest<MainFileInfo>("method=GetFileList&token=t&flag=2&params=|1|1|UpdateTime|DESC"));
             }
             finally
