@@ -54,8 +54,6 @@ namespace StandIn
             }
         }
 
-        public string Folder { get { return folder; } }
-
         // ---- sign-in ----
         public User Login(string userId, out string token)
         {

@@ -119,10 +119,16 @@ namespace PersonDiskApp.Tests
             return capacity;
         }
 
+        /// <summary>the page and the sort that MainWindow.InitFileList puts after a list request's own params</summary>
+        protected static string PageAndSort()
+        {
+            return "|" + PublicClass.pageIndex + "|" + PublicClass.pageSize + "|" + PublicClass.sortFlag + "|" + PublicClass.sortValue;
+        }
+
         /// <summary>MainWindow.InitFileList's request for a folder, with the names unescaped as it does</summary>
         protected static MainFileInfo List(string folderID)
         {
-            return Unescaped(DataHandle.CommonRequest<MainFileInfo>("method=GetFileList&token=" + PublicClass.userInfo.Token + "&flag=2&params=" + folderID + "|" + PublicClass.pageIndex + "|" + PublicClass.pageSize + "|" + PublicClass.sortFlag + "|" + PublicClass.sortValue)[0]);
+            return Unescaped(DataHandle.CommonRequest<MainFileInfo>("method=GetFileList&token=" + PublicClass.userInfo.Token + "&flag=2&params=" + folderID + PageAndSort())[0]);
         }
 
         protected static MainFileInfo Unescaped(MainFileInfo list)

@@ -79,7 +79,7 @@ namespace PersonDiskApp.Tests
         public void FilterByType_GivesTheFilesOfTheTypeThatTheUploadFound()
         {
             UploadAll(LocalFile("p.PNG", 3), LocalFile("d.txt", 3));
-            MainResInfo pictures = DataHandle.CommonRequest<MainResInfo>("method=GetFileByType&token=" + PublicClass.userInfo.Token + "&flag=2&useRange=1&params=4|" + PublicClass.pageIndex + "|" + PublicClass.pageSize + "|" + PublicClass.sortFlag + "|" + PublicClass.sortValue)[0];
+            MainResInfo pictures = DataHandle.CommonRequest<MainResInfo>("method=GetFileByType&token=" + PublicClass.userInfo.Token + "&flag=2&useRange=1&params=4" + PageAndSort())[0];
             Assert.Equal(0, pictures.Error);
             Assert.Contains("p.PNG", pictures.Data.Select(f => Uri.UnescapeDataString(f.FileName)));
             Assert.All(pictures.Data, f => Assert.Equal(4, f.FileType));
@@ -91,7 +91,7 @@ namespace PersonDiskApp.Tests
             string needle = "needle " + Guid.NewGuid().ToString("N");
             NewFolder(folder, "in " + needle);
             UploadAll(LocalFile(needle + ".txt", 3), LocalFile("other.txt", 3));
-            MainFileInfo found = Unescaped(DataHandle.CommonRequest<MainFileInfo>("method=Query&token=" + PublicClass.userInfo.Token + "&flag=2&params=1|||" + Uri.EscapeDataString(needle) + "|" + PublicClass.pageIndex + "|" + PublicClass.pageSize + "|" + PublicClass.sortFlag + "|" + PublicClass.sortValue)[0]);
+            MainFileInfo found = Unescaped(DataHandle.CommonRequest<MainFileInfo>("method=Query&token=" + PublicClass.userInfo.Token + "&flag=2&params=1|||" + Uri.EscapeDataString(needle) + PageAndSort())[0]);
             Assert.Equal(new[] { "in " + needle }, Names(found.Data[0].FolderList));
             Assert.Equal(new[] { needle + ".txt" }, Names(found.Data[0].FileList));
         }

@@ -24,7 +24,6 @@ namespace PersonDiskApp
     {
         private int showMode = 1;                   //1列表，2平铺
 
-
         #region 初始化对象与页面加载数据
         /// <summary>
         /// 初始化列表
