@@ -109,6 +109,8 @@ namespace StandIn
                 else Send(res, 200, json, JsonConvert.SerializeObject(new { UserID = u.Id, UserName = u.Name, UserType = u.Type,
                     PhotoPath = BaseAddress + "LgCsLogin/Photo?user=" + Uri.EscapeDataString(u.Id), Token = token }));
             }
+            else if (Is(path, "/LgCsLogin/Photo"))   // every user's photo: a blank 1x1 GIF placeholder
+                Send(res, 200, "image/gif", Convert.FromBase64String("R0lGODlhAQABAIAAAP///wAAACH5BAEAAAAALAAAAAABAAEAAAICRAEAOw=="));
             else if (Is(path, "/LgCsLogin/Check"))
                 Send(res, 200, text, disk.Check(Get(q, "token")) ? "true" : "false");
             else if (Is(path, "/LgCsLogin/Logout"))
@@ -233,9 +235,10 @@ namespace StandIn
         static string Get(Dictionary<string, string> d, string k) { string v; return d.TryGetValue(k, out v) ? v : null; }
         static bool Is(string path, string route) { return string.Equals(path.TrimEnd('/'), route, StringComparison.OrdinalIgnoreCase); }
 
-        static void Send(HttpListenerResponse res, int status, string type, string body)
+        static void Send(HttpListenerResponse res, int status, string type, string body) { Send(res, status, type, Encoding.UTF8.GetBytes(body)); }
+
+        static void Send(HttpListenerResponse res, int status, string type, byte[] b)
         {
-            byte[] b = Encoding.UTF8.GetBytes(body);
             res.StatusCode = status;
             if (type != null) res.ContentType = type;
             res.ContentLength64 = b.Length;
