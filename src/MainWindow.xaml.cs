@@ -88,15 +88,16 @@ namespace PersonDiskApp
                         {
                             string fileName = ToLocalName(downFiles[i].FileName);	// 重命名后文件名
                             string localPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
-                            string newfileName = fileName.Substring(0, fileName.LastIndexOf("."));
-                            string suffix = fileName.Substring(fileName.LastIndexOf(".") + 1, fileName.Length - fileName.LastIndexOf(".") - 1);
+                            int dotIndex = fileName.LastIndexOf(".");
+                            string newfileName = dotIndex >= 0 ? fileName.Substring(0, dotIndex) : fileName;
+                            string suffix = dotIndex >= 0 ? fileName.Substring(dotIndex + 1) : "";
 
                             if (System.IO.File.Exists(localPath))
                             {
                                 int number = 1;
                                 while (true)
                                 {
-                                    fileName = string.Format("{0}({1}).{2}", newfileName, number, suffix);
+                                    fileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", newfileName, number, suffix) : string.Format("{0}({1})", newfileName, number);
                                     string renameLocalPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
                                     string renameLocalTempPath = string.Format("{0}\\{1}.part", downFiles[i].DownPath, fileName);
                                     if (!System.IO.File.Exists(renameLocalPath) && !System.IO.File.Exists(renameLocalTempPath)) // 名称无重复则结束

@@ -47,6 +47,11 @@ namespace PersonDiskApp.Tests
             Assert.Equal(25, Download.Progress());
             SendCurrentDownload();
             Assert.Equal(bytes, File.ReadAllBytes(dir + "\\r.bin"));
+
+            // an empty file's part, as the GET opens it: no share of nothing yet
+            File.WriteAllBytes(dir + "\\e.txt.part", new byte[0]);
+            Queue(dir, new FileInfo { FileID = "e", FilePath = "u1/e.txt", FileName = "e.txt", FileSize = 0, FileType = 1 });
+            Assert.Equal(0, Download.Progress());
         }
 
         [Fact]
@@ -59,6 +64,14 @@ namespace PersonDiskApp.Tests
             SendCurrentDownload();
             Assert.Equal("mine", File.ReadAllText(dir + "\\s.txt"));
             Assert.Equal(File.ReadAllBytes(Path.Combine(local, "s.txt")), File.ReadAllBytes(dir + "\\s(1).txt"));
+
+            // a name with no extension: the number goes at its end
+            FileInfo plain = Uploaded("README", 10);
+            File.WriteAllText(dir + "\\README", "mine");
+            DownloadFile file = Queue(dir, plain);
+            SendCurrentDownload();
+            Assert.Equal("SUCCESS", file.State);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(local, "README")), File.ReadAllBytes(dir + "\\README(1)"));
         }
 
         [Fact]

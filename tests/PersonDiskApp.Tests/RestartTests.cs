@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PersonDiskApp;
 using Xunit;
 
@@ -56,6 +57,21 @@ namespace PersonDiskApp.Tests
             Assert.Equal(dir, Download.filesList[0].DirPath);
             Assert.Equal(400, Download.totalSize);
             Assert.Equal(40, Download.totalDownSize);
+        }
+
+        [Fact]
+        public void Store_FromTwoThreadsAtOnce_KeepsEveryEntry()
+        {
+            Parallel.For(0, 2, t =>
+            {
+                for (int i = 0; i < 30; i++)
+                {
+                    DataHandle.StoreUploadFile(new UploadFile { FileID = t + "-" + i, FilePath = "f.txt", Pid = folder, State = "INQUEUE", Suffix = "txt" });
+                    DataHandle.StoreDownFile(new DownloadFile { FileID = t + "-" + i, FileName = "f.txt", DirPath = local, FtpPath = "u1/f.txt", State = "INQUEUE" });
+                }
+            });
+            Assert.Equal(60, DataHandle.GetStoreUploadFile().Count);
+            Assert.Equal(60, DataHandle.GetStoreDownFile().Count);
         }
     }
 }

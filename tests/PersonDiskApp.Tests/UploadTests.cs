@@ -45,6 +45,11 @@ namespace PersonDiskApp.Tests
             UploadAll(dir);
             Assert.Equal(made.FileID, Assert.Single(List(folder).Data[0].FolderList).FileID);
             Assert.Equal(new[] { "x.txt", "x.txt" }, Names(List(made.FileID).Data[0].FileList));
+
+            // a name with a percent sign reaches the server as it is
+            LocalFile(Path.Combine(local, "My%20Files", "z.txt"), 3);
+            UploadAll(Path.Combine(local, "My%20Files"));
+            Assert.Contains("My%20Files", Names(List(folder).Data[0].FolderList));
         }
 
         [Fact]

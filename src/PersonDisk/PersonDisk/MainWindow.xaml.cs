@@ -165,7 +165,7 @@ namespace PersonDiskApp
 
                                 item.OperateImg = "Images/checkbox.png";
                                 item.checkFlag = false;
-                                item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd hh:mm");
+                                item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd HH:mm");
                                 item.FileIconUrl = "/Images/folder_30.png";
                                 cbList.Add(item);
                                 item.FileIconUrl = "/Images/folder_60.png";
@@ -196,7 +196,7 @@ namespace PersonDiskApp
 
                                 item.OperateImg = "Images/checkbox.png";
                                 item.checkFlag = false;
-                                item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd hh:mm");
+                                item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd HH:mm");
 
                                 #region 文件ICON区分--分类判断
                                 string lastFileName = "";
@@ -384,7 +384,7 @@ namespace PersonDiskApp
 
                             item.OperateImg = "Images/checkbox.png";
                             item.checkFlag = false;
-                            item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd hh:mm");
+                            item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd HH:mm");
 
                             #region 文件ICON区分--分类判断
                             string lastFileName = "";

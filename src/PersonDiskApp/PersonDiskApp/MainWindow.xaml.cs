@@ -465,7 +465,7 @@ namespace PersonDiskApp
                             FileIconUrl = iconUrl,
                             DirPath = item.DirPath,
                             State = "暂停中...",
-                            Width = (180 * (Math.Round(Convert.ToDecimal(Download.totalDownSize) / Download.totalSize, 4))).ToString(),
+                            Width = (item.FileSize == 0 ? 0 : 180 * (Math.Round(Convert.ToDecimal(item.DownSize) / item.FileSize, 4))).ToString(),
                             IconWidth = "12",
                             OperateImg = "Images/btnPause.png",
                             OperateImgHover = "Images/btnPause_Click.png",

@@ -189,22 +189,22 @@ namespace PersonDiskApp
             XmlDocument xDoc = new XmlDocument();
             XmlNode node = null;
             string strFile = string.Format("{0}\\{1}", PublicClass.xmlStorePath, PublicClass.strXmlUpload);
-            if (!File.Exists(strFile))
-            {
-                //不存在 创建
-                XmlDeclaration xDec = xDoc.CreateXmlDeclaration("1.0", "utf-8", null);
-                xDoc.AppendChild(xDec);
-                node = xDoc.CreateNode(XmlNodeType.Element, "FileLogs", "");
-                xDoc.AppendChild(node);
-            }
-            else
-            {
-                //存在 追加
-                xDoc.Load(strFile);
-                node = xDoc.DocumentElement;
-            }
             lock (PublicClass.uploadXmlLock)
             {
+                if (!File.Exists(strFile))
+                {
+                    //不存在 创建
+                    XmlDeclaration xDec = xDoc.CreateXmlDeclaration("1.0", "utf-8", null);
+                    xDoc.AppendChild(xDec);
+                    node = xDoc.CreateNode(XmlNodeType.Element, "FileLogs", "");
+                    xDoc.AppendChild(node);
+                }
+                else
+                {
+                    //存在 追加
+                    xDoc.Load(strFile);
+                    node = xDoc.DocumentElement;
+                }
                 XmlElement xEle = xDoc.CreateElement("LogData");
                 xEle.SetAttribute("Id", file.FileID);
                 XmlElement xEle1 = xDoc.CreateElement("param");
@@ -488,23 +488,22 @@ namespace PersonDiskApp
             XmlDocument xDoc = new XmlDocument();
             XmlNode node = null;
             string strFile = string.Format("{0}\\{1}", PublicClass.xmlStorePath, PublicClass.strXmlDownload);
-            if (!File.Exists(strFile))
-            {
-                //不存在 创建
-                XmlDeclaration xDec = xDoc.CreateXmlDeclaration("1.0", "utf-8", null);
-                xDoc.AppendChild(xDec);
-                node = xDoc.CreateNode(XmlNodeType.Element, "FileLogs", "");
-                xDoc.AppendChild(node);
-            }
-            else
-            {
-                //存在 追加
-                xDoc.Load(strFile);
-                node = xDoc.DocumentElement;
-            }
-
             lock (PublicClass.downXmlLock)
             {
+                if (!File.Exists(strFile))
+                {
+                    //不存在 创建
+                    XmlDeclaration xDec = xDoc.CreateXmlDeclaration("1.0", "utf-8", null);
+                    xDoc.AppendChild(xDec);
+                    node = xDoc.CreateNode(XmlNodeType.Element, "FileLogs", "");
+                    xDoc.AppendChild(node);
+                }
+                else
+                {
+                    //存在 追加
+                    xDoc.Load(strFile);
+                    node = xDoc.DocumentElement;
+                }
                 XmlElement xEle = xDoc.CreateElement("LogData");
                 xEle.SetAttribute("Id", file.FileID);
                 XmlElement xEle1 = xDoc.CreateElement("param");

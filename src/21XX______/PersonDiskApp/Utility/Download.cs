@@ -326,8 +326,9 @@ namespace PersonDiskApp
         {
             //更改文件状态
             file.State = "SUCCESS";
-            string tempName = file.FileName.Substring(0, file.FileName.LastIndexOf("."));
-            string tempType = file.FileName.Substring(file.FileName.LastIndexOf(".") + 1, file.FileName.Length - file.FileName.LastIndexOf(".") - 1);
+            int dotIndex = file.FileName.LastIndexOf(".");
+            string tempName = dotIndex >= 0 ? file.FileName.Substring(0, dotIndex) : file.FileName;
+            string tempType = dotIndex >= 0 ? file.FileName.Substring(dotIndex) : "";
             string localPath = string.Format("{0}\\{1}.{2}", file.DirPath, file.FileName, "part");
             string newPath = string.Format("{0}\\{1}", file.DirPath, file.FileName);
             Thread.Sleep(100);
@@ -340,7 +341,7 @@ namespace PersonDiskApp
                     int tempNum = 1;
                     while (true)
                     {
-                        newPath = string.Format("{0}\\{1}({2}).{3}", file.DirPath, tempName, tempNum, tempType);
+                        newPath = string.Format("{0}\\{1}({2}){3}", file.DirPath, tempName, tempNum, tempType);
                         if (!File.Exists(newPath))
                         {
                             break;
@@ -490,7 +491,7 @@ namespace PersonDiskApp
                 return -1;
             }
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(localPath);
-            double percent = Math.Min(100, ((double)Math.Round(Convert.ToDecimal(fileInfo.Length) / file.FileSize, 4) * 100));
+            double percent = file.FileSize == 0 ? 0 : Math.Min(100, ((double)Math.Round(Convert.ToDecimal(fileInfo.Length) / file.FileSize, 4) * 100));
             //当前文件下载大小 变更 
             totalDownSize = totalDownSize - file.DownSize + fileInfo.Length;
             //当前文件下载大小变更 

@@ -209,8 +209,8 @@ namespace PersonDiskApp
             {
                 u_dialogs_2 = new UpdateFileWindow();
                 u_dialogs_2.FileID = file.FileID;
-                u_dialogs_2.FileName = file.FileName.Substring(0, file.FileName.LastIndexOf("."));
-                u_dialogs_2.Suffix = file.FileName.Substring(file.FileName.LastIndexOf("."), file.FileName.Length - file.FileName.LastIndexOf("."));
+                u_dialogs_2.FileName = file.FileName.LastIndexOf(".") < 0 ? file.FileName : file.FileName.Substring(0, file.FileName.LastIndexOf("."));
+                u_dialogs_2.Suffix = file.FileName.LastIndexOf(".") < 0 ? "" : file.FileName.Substring(file.FileName.LastIndexOf("."), file.FileName.Length - file.FileName.LastIndexOf("."));
                 u_dialogs_2.SetFileName += UpdateFile;
                 u_dialogs_2.Owner = this;
                 u_dialogs_2.WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -363,7 +363,7 @@ namespace PersonDiskApp
                 string newID = Guid.NewGuid().ToString();
                 string retID = string.Empty;
                 string folderName = dir.Name.Length > 20 ? dir.Name.Substring(0, 20) : dir.Name;
-                int flag = DataHandle.CreateFolderInfo(pid, folderName, newID, out retID);
+                int flag = DataHandle.CreateFolderInfo(pid, Uri.EscapeDataString(Uri.EscapeDataString(folderName)), newID, out retID);
                 if (flag == 1)
                 {
                     pid = newID;
