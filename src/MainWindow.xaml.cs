@@ -40,8 +40,9 @@ namespace PersonDiskApp
                 };
                 Point wTopLeft = new Point(this.Left, this.Top);
                 Point wBottomRight = new Point(this.Left + this.Width, this.Top + this.Height);
+                Point wp = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(new Point(p.X, p.Y));
                 // 判断落点是否在程序外部
-                bool isContain = !(p.X >= wTopLeft.X && p.X <= wBottomRight.X && p.Y >= wTopLeft.Y && p.Y <= wBottomRight.Y);
+                bool isContain = !(wp.X >= wTopLeft.X && wp.X <= wBottomRight.X && wp.Y >= wTopLeft.Y && wp.Y <= wBottomRight.Y);
                 if (isContain)
                 {
                     string dropUrl = Win32.GetDropUrl(p);
@@ -92,7 +93,7 @@ namespace PersonDiskApp
                             string newfileName = dotIndex >= 0 ? fileName.Substring(0, dotIndex) : fileName;
                             string suffix = dotIndex >= 0 ? fileName.Substring(dotIndex + 1) : "";
 
-                            if (System.IO.File.Exists(localPath))
+                            if (System.IO.File.Exists(localPath) || System.IO.File.Exists(localPath + ".part"))
                             {
                                 int number = 1;
                                 while (true)
@@ -217,6 +218,7 @@ namespace PersonDiskApp
                     }
                     return;
                 }
+                return;
             }
             e.Action = DragAction.Continue;
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PersonDiskApp;
 using Xunit;
 
@@ -98,6 +99,27 @@ namespace PersonDiskApp.Tests
             Assert.Equal("SENDING", current.State);
             Assert.Equal(new[] { "c" }, DataHandle.GetStoreDownFile().Select(f => f.FileID));
             Assert.Equal(7, Download.totalSize);
+
+            // while the worker walks the queue, a deleted entry keeps its place, marked, until the queue ends
+            Queue(dir, new FileInfo { FileID = "n", FilePath = "u1/n.txt", FileName = "n.txt", FileSize = 3, FileType = 1 });
+            Download.file = current;
+            Download.downloadState = "DOWNLOADING";
+            Download.Delete("n", out part);
+            Assert.Equal(new[] { "SENDING", "DELETE" }, Download.filesList.Select(f => f.State));
+            Assert.Equal(7, Download.totalSize);
+        }
+
+        [Fact]
+        public void StopAll_PausesOnlyWhatIsUnfinished_AndWithNothingDownloadingALaterFailureIsStillAnError()
+        {
+            string dir = Path.Combine(local, "down");
+            DownloadFile done = Queue(dir, new FileInfo { FileID = "a", FilePath = "u1/a.txt", FileName = "a.txt", FileSize = 5, FileType = 1 });
+            done.State = "SUCCESS";
+            DownloadFile next = Queue(dir, new FileInfo { FileID = "x", FilePath = "u1/none.txt", FileName = "none.txt", FileSize = 5, FileType = 1 });
+            Download.Stop("");
+            Assert.Equal(new[] { "SUCCESS", "INTERRUPT" }, Download.filesList.Select(f => f.State));
+            SendCurrentDownload();
+            Assert.Equal("ERROR", next.State);
         }
 
         [Fact]
@@ -112,6 +134,13 @@ namespace PersonDiskApp.Tests
             Download.filesList[1].State = "SUCCESS";
             Download.Finished();
             Assert.Empty(Download.filesList);
+
+            // the worker waiting for its next file takes it the same way
+            paused = Queue(Path.Combine(local, "down"), new FileInfo { FileID = "w", FilePath = "u1/w.txt", FileName = "w.txt", FileSize = 5, FileType = 1 });
+            paused.State = "INTERRUPT";
+            Download.downloadState = "WAITING";
+            Assert.True(Task.Run(() => Download.Start("w")).Wait(5000));
+            Assert.Equal(new[] { "wTemp", "w" }, Download.filesList.Select(f => f.FileID));
         }
     }
 }

@@ -78,6 +78,7 @@ namespace PersonDiskApp
                                 UserPhoto = login.PhotoPath,
                                 Token = login.Token
                             };
+                            this.Show();
                         }
                         else
                         {

@@ -262,8 +262,8 @@ namespace PersonDiskApp
             lbUserName.Content = PublicClass.userInfo.UserName;
 
             //3、设置位置、添加操作记录
-            PublicClass.strXmlUpload = PublicClass.userInfo.UserID + "_" + PublicClass.strXmlUpload;
-            PublicClass.strXmlDownload = PublicClass.userInfo.UserID + "_" + PublicClass.strXmlDownload;
+            PublicClass.strXmlUpload = PublicClass.userInfo.UserID + "_Upload.xml";
+            PublicClass.strXmlDownload = PublicClass.userInfo.UserID + "_Download.xml";
 
             InitFormPosition();
             OperateTrack track = new OperateTrack()
@@ -660,6 +660,8 @@ namespace PersonDiskApp
                 {
                     Download.threadDownload.Abort();
                 }
+                Upload.uploadState = "IDLE";
+                Download.downloadState = "IDLE";
                 //终止下载请求
                 if (PublicClass.downloadReq != null)
                 {

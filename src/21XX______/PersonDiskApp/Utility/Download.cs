@@ -141,7 +141,7 @@ namespace PersonDiskApp
                         break;
                     }
                 }
-                if (downloadState.Equals("DOWNLOADING"))
+                if (!downloadState.Equals("IDLE"))
                 {
                     filesList.Add(new DownloadFile
                     {
@@ -173,13 +173,16 @@ namespace PersonDiskApp
             #region 中断全部
             if (fileID.Equals(""))
             {
-                interrupt = true;
                 foreach (DownloadFile file in filesList)
                 {
-                    file.State = "INTERRUPT";
+                    if (!file.State.Equals("DELETE") && !file.State.Equals("SUCCESS"))
+                    {
+                        file.State = "INTERRUPT";
+                    }
                 }
                 if (downloadState == "DOWNLOADING")
                 {
+                    interrupt = true;
                     try
                     {
                         if (PublicClass.downloadReq != null) { PublicClass.downloadReq.Abort(); }
@@ -419,7 +422,14 @@ namespace PersonDiskApp
                         {
                             filePath = string.Format("{0}\\{1}.{2}", file.DirPath, file.FileName, "part");
                         }
-                        filesList.Remove(file);
+                        if (downloadState.Equals("IDLE"))
+                        {
+                            filesList.Remove(file);
+                        }
+                        else
+                        {
+                            file.State = "DELETE";
+                        }
                         break;
                     }
                 }

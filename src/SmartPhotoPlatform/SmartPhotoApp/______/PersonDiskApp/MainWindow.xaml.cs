@@ -254,7 +254,7 @@ namespace PersonDiskApp
                             int dotIndex = dirDropList[t].FileName.LastIndexOf(".");
                             string file_name = dotIndex >= 0 ? dirDropList[t].FileName.Substring(0, dotIndex) : dirDropList[t].FileName;
                             string file_suffix = dotIndex >= 0 ? dirDropList[t].FileName.Substring(dotIndex + 1) : "";
-                            if (File.Exists(filePath))
+                            if (File.Exists(filePath) || File.Exists(filePath + ".part"))
                             {
                                 for (int i = 1; ; i++)
                                 {
