@@ -47,7 +47,14 @@ namespace PersonDiskApp
 
                 if (canDown)
                 {
-                    Download.InsertFileInfo(saveDialog.SelectedPath, file.FileID, file.FilePath, file.FileName, file.FileSize, file.FileType);
+                    //文件同名（或有同名的下载中文件），文件自动重命名
+                    string fileName = file.FileName;
+                    int dotIndex = fileName.LastIndexOf(".");
+                    for (int number = 1; System.IO.File.Exists(saveDialog.SelectedPath + "\\" + fileName) || System.IO.File.Exists(saveDialog.SelectedPath + "\\" + fileName + ".part"); number++)
+                    {
+                        fileName = dotIndex >= 0 ? string.Format("{0}({1}){2}", file.FileName.Substring(0, dotIndex), number, file.FileName.Substring(dotIndex)) : string.Format("{0}({1})", file.FileName, number);
+                    }
+                    Download.InsertFileInfo(saveDialog.SelectedPath, file.FileID, file.FilePath, fileName, file.FileSize, file.FileType);
                     string iconUrl = "";
                     switch (file.FileType)
                     {
