@@ -216,8 +216,9 @@ namespace PersonDiskApp
             {
                 u_dialogs_2 = new UpdateFileWindow();
                 u_dialogs_2.FileID = file.FileID;
-                u_dialogs_2.FileName = file.FileName.LastIndexOf(".") < 0 ? file.FileName : file.FileName.Substring(0, file.FileName.LastIndexOf("."));
-                u_dialogs_2.Suffix = file.FileName.LastIndexOf(".") < 0 ? "" : file.FileName.Substring(file.FileName.LastIndexOf("."), file.FileName.Length - file.FileName.LastIndexOf("."));
+                int dotIndex = file.FileName.LastIndexOf(".");
+                u_dialogs_2.FileName = dotIndex < 0 ? file.FileName : file.FileName.Substring(0, dotIndex);
+                u_dialogs_2.Suffix = dotIndex < 0 ? "" : file.FileName.Substring(dotIndex);
                 u_dialogs_2.SetFileName += UpdateFile;
                 u_dialogs_2.Owner = this;
                 u_dialogs_2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
