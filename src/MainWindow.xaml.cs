@@ -1,1003 +1,690 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Threading;
-using System.Web.Script.Serialization;
-using System.Windows;
+using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Media;
+using System.Windows.Documents;
+using System.Windows.Interop;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+using Microsoft.Win32;
+using Microsoft.VisualBasic;
+using System.Collections;
+using System.Windows;
+using System.IO.Compression;
+using System.Runtime.InteropServices;
+using System.Windows.Threading;
+using System.Web.Script.Serialization;
+using System;
+using Microsoft.Win32.SafeHandles;
+
+using Newtonsoft.Json;
 
 namespace PersonDiskApp
 {
     /// <summary>
     /// MainWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class MainWindow : System.Windows.Window
     {
-        #region 事件
-        /// <summary>
-        /// 描    述：拖拽开始事件
-        /// 创建时间：2016-05-24
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void TilingItem_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+        #region 全局变量
+        [DllImport("user32.dll", EntryPoint = "RegisterWindowMessage", CharSet = CharSet.Unicode)]
+        private static extern uint RegisterWindowMessage(string lpProcName);
+
+        LgCsLogin.OnlineUser login = new LgCsLogin.OnlineUserClass();
+
+        private Rect rcnormal;                                 //保存窗体大小改变前位置大小
+
+        private static Point startPoint;
+
+        //本地文件列表
+        ObservableCollection<FileInfo> cbList = new ObservableCollection<FileInfo>();
+
+        //平铺文件列表
+        ObservableCollection<FileInfo> cbTiling = new ObservableCollection<FileInfo>();
+
+        //列表栏路径集合列表
+        ObservableCollection<NavTab> navList = new ObservableCollection<NavTab>();
+
+        //上传文件列表（实时显示）
+        ObservableCollection<UploadFileInfo> uploadFilesList = new ObservableCollection<UploadFileInfo>();
+
+        //下载文件列表（实时显示）
+        ObservableCollection<DownFileInfo> downFilesList = new ObservableCollection<DownFileInfo>();
+
+        //完成文件列表
+        ObservableCollection<FinishFileInfo> finishFilesList = new ObservableCollection<FinishFileInfo>();
+        
+        //传输面板显示/隐藏
+        private int evTransport = 1;
+
+        //页面类型（列表 = 1，平铺 = 2）
+        private int interfaceType = 1;
+
+        //筛选标记（全部=1，图片=2,文档=3,视频=4,音频=5，其他=6）
+        private int selectIndex = 1;
+
+
+        #endregion
+
+        public MainWindow()
         {
-            if (e.EscapePressed)
+
+
+            try
             {
-                e.Action = DragAction.Cancel;
-                return;
-            }
-            if (e.KeyStates == 0) // 拖拽完成
-            {
-                e.Action = DragAction.Drop;
-                System.Drawing.Point p = new System.Drawing.Point()
+                //1、关闭已打开的窗体
+                int i = Application.Current.Windows.Count;
+                for (int j = 0; j < i; j++)
                 {
-                    X = System.Windows.Forms.Control.MousePosition.X,
-                    Y = System.Windows.Forms.Control.MousePosition.Y
-                };
-                Point wTopLeft = new Point(this.Left, this.Top);
-                Point wBottomRight = new Point(this.Left + this.Width, this.Top + this.Height);
-                Point wp = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(new Point(p.X, p.Y));
-                // 判断落点是否在程序外部
-                bool isContain = !(wp.X >= wTopLeft.X && wp.X <= wBottomRight.X && wp.Y >= wTopLeft.Y && wp.Y <= wBottomRight.Y);
-                if (isContain)
-                {
-                    string dropUrl = Win32.GetDropUrl(p);
-                    dropUrl = (dropUrl == "") ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : dropUrl;
-                    IList<DropFileInfo> downFiles = new List<DropFileInfo>();
-                    if (this.filesTilingView.SelectedItems.Count > 0)
+                    for (int k = 0; k < Application.Current.Windows.Count; k++)
                     {
-                        // 遍历选择的数据
-                        for (int i = 0; i < this.filesTilingView.SelectedItems.Count; i++)
+                        if (Application.Current.Windows[k].Name != this.Name)
                         {
-                            FileInfo file = this.filesTilingView.SelectedItems[i] as FileInfo;
-                            if (file.FileType != 0)
-                            {
-                                downFiles.Add(new DropFileInfo()
-                                {
-                                    FileID = file.FileID,
-                                    FilePath = file.FilePath,
-                                    FileName = file.FileName,
-                                    FileSize = file.FileSize,
-                                    FileType = file.FileType,
-                                    DownPath = dropUrl
-                                });
-                            }
-                            else
-                            {
-                                IList<DropFileInfo> folders = new List<DropFileInfo>();
-                                this.LoopDownFiles(file.FileID, dropUrl, out folders);
-                                for (int j = 0; j < folders.Count; j++)
-                                {
-                                    downFiles.Add(new DropFileInfo()
-                                    {
-                                        FileID = folders[j].FileID,
-                                        FilePath = PublicClass.userInfo.UserID + "/" + folders[j].FilePath,
-                                        FileName = folders[j].FileName,
-                                        FileSize = folders[j].FileSize,
-                                        FileType = folders[j].FileType,
-                                        DownPath = folders[j].DownPath
-                                    });
-                                }
-                            }
-                        }
-                        // 处理要加入队列的任务
-                        for (int i = 0; i < downFiles.Count; i++)
-                        {
-                            string fileName = ToLocalName(downFiles[i].FileName);	// 重命名后文件名
-                            string localPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
-                            int dotIndex = fileName.LastIndexOf(".");
-                            string newfileName = dotIndex >= 0 ? fileName.Substring(0, dotIndex) : fileName;
-                            string suffix = dotIndex >= 0 ? fileName.Substring(dotIndex + 1) : "";
-
-                            if (System.IO.File.Exists(localPath) || System.IO.File.Exists(localPath + ".part"))
-                            {
-                                int number = 1;
-                                while (true)
-                                {
-                                    fileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", newfileName, number, suffix) : string.Format("{0}({1})", newfileName, number);
-                                    string renameLocalPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
-                                    string renameLocalTempPath = string.Format("{0}\\{1}.part", downFiles[i].DownPath, fileName);
-                                    if (!System.IO.File.Exists(renameLocalPath) && !System.IO.File.Exists(renameLocalTempPath)) // 名称无重复则结束
-                                    {
-                                        break;
-                                    }
-                                    number++;
-                                }
-                            }
-
-                            Download.InsertFileInfo(downFiles[i].DownPath, downFiles[i].FileID, downFiles[i].FilePath, fileName, downFiles[i].FileSize, downFiles[i].FileType);
-
-                            // 图片获取
-                            string iconUrl = "";
-                            switch (downFiles[i].FileType)
-                            {
-                                case 1:
-                                    iconUrl = "/Images/doc_30.png";
-                                    break;
-                                case 2:
-                                    iconUrl = "/Images/video_30.png";
-                                    break;
-                                case 3:
-                                    iconUrl = "/Images/music_30.png";
-                                    break;
-                                case 4:
-                                    iconUrl = "/Images/picture_30.png";
-                                    break;
-                                case 5:
-                                    string ziyouIconUrl = "/Images/zip_30.png";		// 自由类型图标地址
-                                    string ziyouType = suffix.ToLower();	// 自由类型
-                                    switch (ziyouType)
-                                    {
-                                        case "rar":
-                                        case "zip":
-                                        case "7z":
-                                        case "ace":
-                                        case "arj":
-                                        case "bz2":
-                                        case "cab":
-                                        case "gz":
-                                        case "iso":
-                                        case "jar":
-                                        case "lz":
-                                        case "lzh":
-                                        case "tar":
-                                        case "uue":
-                                        case "xz":
-                                        case "z":
-                                        case "zipx":
-                                        case "001":
-                                            iconUrl = ziyouIconUrl;
-                                            break;
-                                        default:
-                                            iconUrl = "/Images/orther_30.png";
-                                            break;
-                                    }
-                                    break;
-                            }
-
-                            // 添加到传输列表
-                            this.downFilesList.Add(new DownFileInfo()
-                            {
-                                FileID = downFiles[i].FileID,
-                                FileName = downFiles[i].FileName,
-                                FileIconUrl = iconUrl,
-                                FileSize = "0B/" + PublicClass.SizeTranslate((decimal)downFiles[i].FileSize),
-                                State = "等待下载中...",
-                                Width = "0",
-                                IconWidth = "12",
-                                DirPath = downFiles[i].DownPath,
-                                OperateImg = "Images/btnContinue.png",
-                                OperateImgHover = "Images/btnContnue_Click.png",
-                                OperateTips = "暂停"
-                            });
-
-                        }
-                    }
-                    MainWindow.operateFiles.Clear();
-                    this.btnAllSelect.Style = this.FindResource("checkbox_uncheck") as Style;
-                    this.btnAllSelect.Tag = "0";
-
-                    Label label = this.GetChildObject<Label>(this.btnShowP, "transportText");
-                    int num = this.uploadFilesList.Count + this.downFilesList.Count;
-                    if (num == 0)
-                    {
-                        label.Content = "传输列表";
-                        btnShowP.Width = 100;
-                    }
-                    if (num > 0 && num < 10)
-                    {
-                        label.Content = "传输列表(" + num + ")";
-                        btnShowP.Width = 116;
-                    }
-                    if (num >= 10 && num < 100)
-                    {
-                        label.Content = "传输列表(" + num + ")";
-                        btnShowP.Width = 122;
-                    }
-                    if (num >= 100 && num < 1000)
-                    {
-                        label.Content = "传输列表(" + num + ")";
-                        btnShowP.Width = 130;
-                    }
-                    if (num >= 1000)
-                    {
-                        label.Content = "传输列表(999+)";
-                        btnShowP.Width = 140;
-                    }
-                    this.lvDownFiles.Visibility = Visibility.Visible;
-                    this.bdDownHead.Visibility = Visibility.Visible;
-                    this.evTransport = 3;
-                    if(Download.downloadState == "IDLE" ){
-                        Download.downMode = 2;
-                        Download.threadDownload = new Thread(new ParameterizedThreadStart(Download.DownloadMain));
-                        Download.threadDownload.Start("");
-                    }
-                    return;
-                }
-                return;
-            }
-            e.Action = DragAction.Continue;
-        }
-
-        /// <summary>
-        /// 描    述：获取当前目录下文件
-        /// 创建时间：2016-05-24
-        /// 传    参：fileID：当前目录
-        /// </summary>
-        public void LoopDownFiles(string fileID, string localPath, out IList<DropFileInfo> downFiles)
-        {
-            downFiles = new List<DropFileInfo>();
-            string param1 = "method=GetAllFilesByFolderIDForCS&token=" + PublicClass.userInfo.Token + "&params=" + fileID;
-            IList<MainResInfo> source1 = new List<MainResInfo>();
-            source1 = DataHandle.CommonRequest<MainResInfo>(param1);
-            if (source1 == null || source1.Count == 0 || source1[0].Data == null || source1[0].Data.Length == 0)
-            {
-                return;
-            }
-            IList<FileInfo> files = new List<FileInfo>();
-            // 处理主资源信息
-            for (int i = 0; i < source1[0].Data.Length; i++)
-            {
-                if (source1[0].Data[i].FileType != 0)	// 不是文件夹、拼接主资源列表下载信息
-                {
-                    downFiles.Add(new DropFileInfo()
-                    {
-                        FileID = source1[0].Data[i].FileID,
-                        FilePath = source1[0].Data[i].FilePath,
-                        FileName = Uri.UnescapeDataString(source1[0].Data[i].FileName),
-                        FileSize = source1[0].Data[i].FileSize,
-                        FileType = source1[0].Data[i].FileType,
-                        PID = source1[0].Data[i].PID,
-                        DownPath = ""
-                    });
-                    continue;
-                }
-
-                //-------------文件夹，处理文件夹路径（递归创建本地文件夹）
-                // 解码名称
-                source1[0].Data[i].FileName = ToLocalName(Uri.UnescapeDataString(source1[0].Data[i].FileName));
-                // 获取并创建当前文件夹
-                if (source1[0].Data[i].FileID.Equals(fileID))
-                {
-                    string currentDir = "";
-                    int number = 1;	// 已存在文件夹累加器
-
-                    if (!localPath.EndsWith("\\"))
-                    {
-                        localPath = localPath + "\\";
-                    }
-                    currentDir = localPath + source1[0].Data[i].FileName;
-                    while (true)
-                    {
-                        if (Directory.Exists(currentDir))
-                        {
-                            currentDir = String.Concat(localPath, source1[0].Data[i].FileName, "(", number, ")");
-                        }
-                        else
-                        {
-                            Directory.CreateDirectory(currentDir);
-                            break;
-                        }
-                        number++;
-                    }
-                    source1[0].Data[i].FilePath = currentDir;
-                }
-                files.Add(source1[0].Data[i]);
-            }
-
-            // 处理文件夹信息
-            int flag = 1;	// 文件夹任务创建操作标识,循环结束标识
-            do
-            {
-                for (int i = 0; i < files.Count; i++)
-                {
-                    int number = 1;	// 已存在文件夹累加器
-                    if (files[i].FilePath == "")	// 如果没有创建本地文件夹
-                    {
-                        string pFilePath = "";
-                        for (int j = 0; j < files.Count; j++)
-                        {
-                            if (files[i].PID == files[j].FileID && files[j].FilePath == "")	// 父文件夹未创建
-                            {
-                                break;
-                            }
-                            if (files[i].PID == files[j].FileID && files[j].FilePath != "") // 父文件夹已创建
-                            {
-                                pFilePath = files[j].FilePath + "\\" + files[i].FileName;	// 生成子文件夹路径
-                                break;
-                            }
-                        }
-
-                        if (pFilePath != "")	// 创建本地文件夹
-                        {
-                            while (true)
-                            {
-                                if (Directory.Exists(pFilePath))
-                                {
-                                    pFilePath = String.Concat(pFilePath, "(", number, ")");
-                                }
-                                else
-                                {
-                                    Directory.CreateDirectory(pFilePath);
-                                    files[i].FilePath = pFilePath;
-                                    flag++;
-                                    break;
-                                }
-                                number++;
-                            }
+                            Application.Current.Windows[k].Close();
                         }
                     }
                 }
-            } while (flag != files.Count);
-            // 将文件夹信息赋值到文件下载列表
-            for (int i = 0; i < files.Count; i++)
-            {
-                for (int j = 0; j < downFiles.Count; j++)
-                {
-                    if (files[i].FileID == downFiles[j].PID)	// 找到父文件夹对应的文件
-                    {
-                        downFiles[j].DownPath = files[i].FilePath;
-                    }
-                }
-            }
-        }
-        /// <summary>
-        /// 描    述：清空选择项
-        /// 创建时间：2016-05-19
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private void filesTilingView_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            MainWindow.operateFiles.Clear();
-            this.filesTilingView.UnselectAll();
-        }
-        /// <summary>
-        /// 描    述：全部文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnAll_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 1)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnAll.Style = this.FindResource("FirstLevel_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                PublicClass.fileType = 0;
-                this.selectIndex = 1;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Visible;
-                this.tbOpShow.Visibility = Visibility.Collapsed;
 
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：图片文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnPic_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 2)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnPic.Style = this.FindResource("PicTab_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                this.selectIndex = 2;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = "图片";
-
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：文档文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnDoc_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 3)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnDoc.Style = this.FindResource("DocTab_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                this.selectIndex = 3;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = "文档";
-
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：视频文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnVedio_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 4)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnVedio.Style = this.FindResource("VedioTab_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                this.selectIndex = 4;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = "视频";
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：音频文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnAudio_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 5)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnAudio.Style = this.FindResource("AudioTab_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                this.selectIndex = 5;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = "音频";
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：其它文件事件
-        /// 创建时间：2016-05-06
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void btnEtc_Click(object sender, EventArgs e)
-        {
-            if (this.selectIndex != 6)
-            {
-                MainWindow.operateFiles.Clear();
-                // 更改导航栏状态
-                this.ClearSelectedActive();
-                this.btnEtc.Style = this.FindResource("EtcTab_Selected") as Style;
-                // 初始化参数
-                PublicClass.getMode = 1;
-                PublicClass.folderID = "";
-                this.selectIndex = 6;
-                PublicClass.DealOperateOrder();
-                // 初始化导航
-                PublicClass.navTabIndex = 0;
-                PublicClass.navList.Clear();
-                this.navList.Clear();
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = "其它";
-                PublicClass.sortFlag = "Dafault";
-                this.commonSortMethod("UpdateTime",false);
-                this.CommonReload(1);
-            }
-        }
-        /// <summary>
-        /// 描    述：切换选项卡清空选中状态
-        /// 创建时间：2016-05-06
-        /// </summary>
-        public void ClearSelectedActive()
-        { //编写全部/图片/文档/视频/音频/其它按钮状态
-            switch (this.selectIndex)
-            {
-                case 1:
-                    this.btnAll.Style = this.FindResource("FirstLevel") as Style;
-                    break;
-                case 2:
-                    this.btnPic.Style = this.FindResource("PicTab") as Style;
-                    break;
-                case 3:
-                    this.btnDoc.Style = this.FindResource("DocTab") as Style;
-                    break;
-                case 4:
-                    this.btnVedio.Style = this.FindResource("VedioTab") as Style;
-                    break;
-                case 5:
-                    this.btnAudio.Style = this.FindResource("AudioTab") as Style;
-                    break;
-                case 6:
-                    this.btnEtc.Style = this.FindResource("EtcTab") as Style;
-                    break;
-            }
-        }
-        /// <summary>
-        /// 描    述：通用刷新界面事件
-        /// 创建时间：2016-05-06
-        /// 传    参：flag：1、点击选项卡进行操作；2、文件夹逆序操作；3、搜索刷新界面，不清空搜索框
-        /// </summary>
-        public void CommonReload(int flag)
-        {
-            if (flag != 3)
-            {
-                // 清除搜索框信息
-                this.tbSearch.Text = "";
-            }
-
-            // 改变全选按钮至未选中状态
-            this.btnAllSelect.Style = this.FindResource("checkbox_uncheck") as Style;
-            this.btnAllSelect.Tag = "0";
-            if (this.selectIndex == 1)	// 全部文件
-            {
-                if (flag == 1)
+                //2、获取服务器地址
+                string cloudPlatformAddr = PublicClass.GetRegistry("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\LBD\\CDMP", "CloudPlatformAddr");
+                if (cloudPlatformAddr.Equals(""))
                 {
-                    PublicClass.step++;
-                    IList<NavTab> nav = new List<NavTab>();
-                    for (int i = 0; i < PublicClass.navList.Count; i++)
-                    {
-                        nav.Add(PublicClass.navList[i]);
-                    }
-                    PublicClass.AddOperateTrack(PublicClass.step, 1, PublicClass.folderID, -1, "", PublicClass.pageIndex, this.showMode, nav);
-                }
-                this.InitFileList(1, PublicClass.folderID, 0);
-            }
-            else	// 非全部文件
-            {
-                int num = 1;
-                switch (this.selectIndex)
-                {
-                    case 2:
-                        num = 4;
-                        break;
-                    case 3:
-                        num = 1;
-                        break;
-                    case 4:
-                        num = 2;
-                        break;
-                    case 5:
-                        num = 3;
-                        break;
-                    case 6:
-                        num = 5;
-                        break;
-                }
-                if (flag == 1)
-                {
-                    PublicClass.step++;
-                    IList<NavTab> nav = new List<NavTab>();
-                    for (int i = 0; i < PublicClass.navList.Count; i++)
-                    {
-                        nav.Add(PublicClass.navList[i]);
-                    }
-                    PublicClass.AddOperateTrack(PublicClass.step + 1, 2, "", num, "", PublicClass.pageIndex, this.showMode, nav);
-                }
-                this.InitFileList(2, "", num);
-            }
-        }
-        /// <summary>
-        /// 描    述：通用撤销文件夹逆序事件
-        /// 创建时间：2016-05-06
-        /// </summary>
-        public void RevertOperate()
-        {
-            OperateTrack ot = PublicClass.opTrack[PublicClass.step - 1];
-            PublicClass.folderID = ot.FolderID;
-            PublicClass.pageIndex = ot.PageIndex;
-            if (this.showMode != ot.Mode)
-            {
-                if (ot.Mode == 1)
-                {
-                    this.btnTilingType.Visibility = Visibility.Visible;
-                    this.btnListType.Visibility = Visibility.Collapsed;
+                    string sVal = System.IO.File.ReadAllText(PublicClass.xmlStorePath + "//Setting.ini");
+                    PublicClass.SetServerAddr(sVal);
+                    cloudPlatForm_flag = false;
                 }
                 else
                 {
-                    this.btnListType.Visibility = Visibility.Visible;
-                    this.btnTilingType.Visibility = Visibility.Collapsed;
-                }
-            }
-            this.showMode = ot.Mode;
-            this.ClearSelectedActive();
-            if (ot.Type == 1)	//全部文件
-            {
-                this.navList.Clear();
-                PublicClass.navList.Clear();
-                if (ot.NavList != null && ot.NavList.Count != 0)
-                {
-                    for (int i = 0; i < ot.NavList.Count; i++)
+                    if (!cloudPlatformAddr.StartsWith("http://"))
                     {
-                        PublicClass.navList.Add(ot.NavList[i]);
+                        cloudPlatformAddr = "http://" + cloudPlatformAddr;
                     }
-                    PublicClass.navTabIndex = ot.NavList[ot.NavList.Count - 1].Index + 1;
-                    int temp = PublicClass.navList.Count - 4;
-                    if (temp > 0)	// 大于4进入导航
+                    if(!cloudPlatformAddr.EndsWith("/"))
                     {
-                        string tooltips = "";
-                        for (int i = 0; i < temp; i++)
-                        {
-                            if (i == (temp - 1))
-                            {
-                                tooltips += PublicClass.navList[i].FolderName;
-                            }
-                            else
-                            {
-                                tooltips = tooltips + PublicClass.navList[i].FolderName + "/";
-                            }
-                        }
-                        this.navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = tooltips });
+                        cloudPlatformAddr = cloudPlatformAddr + "/";
+                    }
+                    PublicClass.SetServerAddr(cloudPlatformAddr);
+                    cloudPlatForm_flag = true;
+                }
 
-                        for (int i = temp; i < PublicClass.navList.Count; i++)
-                        {
-                            string tfolderName = PublicClass.navList[i].FolderName;
-                            tfolderName = tfolderName.Length > 4 ? tfolderName.Substring(0, 4) + ".." : tfolderName;
-                            this.navList.Add(new NavTab
-                            {
-                                FolderID = PublicClass.navList[i].FolderID,
-                                FolderName = tfolderName,
-                                ToolTips = PublicClass.navList[i].ToolTips,
-                                Index = PublicClass.navList[i].Index
-                            });
-                        }
+                //3、登录
+                int nResult = InitOnlineUser();
+                if (nResult != 1)
+                {
+                    if (nResult == 0)//登录异常
+                    {
+                        CloseWindow();
+                    }
+                    else if (nResult == -1)//平台地址问题
+                    {
+                        PublicClass.boolIsInit = true;
+                        SettingWindow setWindow = new SettingWindow();
+                        setWindow.Show();
+                        this.Close();
+                    }
+                    else if (nResult == -2)//初始化错误
+                    {
+                        PublicClass.boolIsInit = false;
+                        System.Windows.MessageBox.Show("服务器地址配置不正确，请核实后重新配置。", "温馨提示");
+                        SettingWindow setWindow = new SettingWindow();
+                        setWindow.Show();
+                        CloseWindow();
                     }
                     else
                     {
-                        for (int i = 0; i < PublicClass.navList.Count; i++)
-                        {
-                            string tfolderName = PublicClass.navList[i].FolderName;
-                            tfolderName = tfolderName.Length > 4 ? tfolderName.Substring(0, 4) + ".." : tfolderName;
-                            this.navList.Add(new NavTab
-                            {
-                                FolderID = PublicClass.navList[i].FolderID,
-                                FolderName = tfolderName,
-                                Index = PublicClass.navList[i].Index,
-                                ToolTips = PublicClass.navList[i].ToolTips
-                            });
-                        }
+                        System.Windows.MessageBox.Show("系统异常，请联系管理员。", "温馨提示");
+                        CloseWindow();
                     }
+                    return;
                 }
-                else
-                {
-                    PublicClass.navList = new List<NavTab>();
-                    PublicClass.navTabIndex = 0;
-                }
-                this.selectIndex = 1;
-                PublicClass.getMode = 1;
-                this.btnAll.Style = this.FindResource("FirstLevel_Selected") as Style;
-                this.listPath.Visibility = Visibility.Visible;
-                this.tbOpShow.Visibility = Visibility.Collapsed;
-                this.CommonReload(2);
+                InitializeComponent();
             }
-            else if (ot.Type == 2)	// 分类文件
+            catch (Exception)
             {
-                string title = "";
-                switch (ot.FileType)
-                {
-                    case 1:
-                        this.selectIndex = 3;
-                        this.btnDoc.Style = this.FindResource("DocTab_Selected") as Style;
-                        title = "文档";
-                        break;
-                    case 2:
-                        this.selectIndex = 4;
-                        this.btnVedio.Style = this.FindResource("VedioTab_Selected") as Style;
-                        title = "视频";
-                        break;
-                    case 3:
-                        this.selectIndex = 5;
-                        this.btnAudio.Style = this.FindResource("AudioTab_Selected") as Style;
-                        title = "音频";
-                        break;
-                    case 4:
-                        this.selectIndex = 2;
-                        this.btnPic.Style = this.FindResource("PicTab_Selected") as Style;
-                        title = "图片";
-                        break;
-                    case 5:
-                        this.selectIndex = 6;
-                        this.btnEtc.Style = this.FindResource("EtcTab_Selected") as Style;
-                        title = "其它";
-                        break;
-                }
-                this.listPath.Visibility = Visibility.Collapsed;
-                this.tbOpShow.Visibility = Visibility.Visible;
-                this.tbOpShow.Text = title;
-                PublicClass.getMode = 1;
-                this.CommonReload(2);
+                PublicClass.boolIsInit = true;
+                SettingWindow setWindow = new SettingWindow();
+                setWindow.Show();
+                this.Close();
             }
-            else if (ot.Type == 3)	// 搜索文件
-            {
-                this.listPath.Visibility = Visibility.Collapsed;
-                if (ot.SearchContent.Equals(""))
-                {
-                    this.tbOpShow.Visibility = Visibility.Collapsed;
-                }
-                else
-                {
-                    this.tbOpShow.Visibility = Visibility.Visible;
-                }
-                this.tbOpShow.Text = "搜索：" + ot.SearchContent;
-                this.tbSearch.Text = ot.SearchContent;
-                this.btnAll.Style = this.FindResource("FirstLevel_Selected") as Style;
-                PublicClass.getMode = ot.SearchContent == "" ? 1 : 2;
-                this.selectIndex = 1;
-                this.InitFileList(1, "", 0);
-            }
+           
         }
-        #endregion
 
-        #region 控件修改
-        /// <summary>
-        /// 描    述：鼠标进入ListViewItem事件
-        /// 创建时间：2016-05-27
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void OnListViewItemMouseEnter(object sender, RoutedEventArgs e)
-        {
-            ListViewItem listviewitem = e.OriginalSource as ListViewItem;
-            if ((listviewitem.DataContext as FileInfo).FileType == 0)	// 如果是文件夹
-            {
-                Button btnDel = this.GetChildObject<Button>(listviewitem, "btnListDel");
-                Button btnEdit = this.GetChildObject<Button>(listviewitem, "btnListEdit");
-                btnDel.Visibility = Visibility.Visible;
-                btnEdit.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                Button btnDown = this.GetChildObject<Button>(listviewitem, "btnListDown");
-                Button btnDel = this.GetChildObject<Button>(listviewitem, "btnListDel");
-                Button btnEdit = this.GetChildObject<Button>(listviewitem, "btnListEdit");
-                btnDown.Visibility = Visibility.Visible;
-                btnDel.Visibility = Visibility.Visible;
-                btnEdit.Visibility = Visibility.Visible;
-            }
-        }
-        /// <summary>
-        /// 描    述：鼠标离开ListViewItem事件
-        /// 创建时间：2016-05-27
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        public void OnListViewItemMouseLeave(object sender, RoutedEventArgs e)
-        {
-            ListViewItem listviewitem = e.OriginalSource as ListViewItem;
-            Button btnDown = this.GetChildObject<Button>(listviewitem, "btnListDown");
-            Button btnDel = this.GetChildObject<Button>(listviewitem, "btnListDel");
-            Button btnEdit = this.GetChildObject<Button>(listviewitem, "btnListEdit");
-            btnDown.Visibility = Visibility.Collapsed;
-            btnDel.Visibility = Visibility.Collapsed;
-            btnEdit.Visibility = Visibility.Collapsed;
-        }
-        /// <summary>
-        /// 描    述：平铺列表事件
-        /// 创建时间：2016-05-12
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        private void btnTilingType_Click(object sender, EventArgs e)
-        {
-            MainWindow.operateFiles.Clear();
-            this.menuItem_type_tiling_listView1.IsChecked = true;
-            this.menuItem_type_list_listView1.IsChecked = false;
-            this.menuItem_type_tiling_listView2.IsChecked = true;
-            this.menuItem_type_list_listView2.IsChecked = false;
-            if (this.cbTiling.Count == 0)
-            {
-                this.filesTilingView.Visibility = Visibility.Hidden;
-                this.noContentTips.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                this.filesTilingView.Visibility = Visibility.Visible;
-            }
-            this.btnListType.Visibility = Visibility.Visible;
-            this.filesListView.Visibility = Visibility.Hidden;
-            this.btnTilingType.Visibility = Visibility.Hidden;
-            this.showMode = 2;
+        #region 界面加载
 
-            this.btnAllSelect.Style = this.FindResource("checkbox_uncheck") as Style;
-            this.btnAllSelect.Tag = "0";
-            for (int i = 0; i < this.cbList.Count; i++)
-            {
-                this.cbList[i].OperateImg = "Images/checkbox.png";
-                this.cbList[i].checkFlag = false;
-            }
-            PublicClass.opTrack[PublicClass.step - 1].Mode = this.showMode;
-        }
         /// <summary>
-        /// 描    述：列表视图事件
-        /// 创建时间：2016-05-12
-        /// 传    参：sender：调用者；e：参数
+        /// 初始化登录控件
         /// </summary>
-        private void btnListType_Click(object sender, EventArgs e)
+        /// <returns></returns>
+        private int InitOnlineUser()
         {
-            MainWindow.operateFiles.Clear();
-            this.menuItem_type_tiling_listView1.IsChecked = false;
-            this.menuItem_type_list_listView1.IsChecked = true;
-            this.menuItem_type_tiling_listView2.IsChecked = false;
-            this.menuItem_type_list_listView2.IsChecked = true;
-            if (this.cbList.Count == 0)
+            try
             {
-                this.filesListView.Visibility = Visibility.Hidden;
-                this.noContentTips.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                this.filesListView.Visibility = Visibility.Visible;
-            }
-            this.btnTilingType.Visibility = Visibility.Visible;
-            this.btnListType.Visibility = Visibility.Hidden;
-            this.filesTilingView.Visibility = Visibility.Hidden;
-            this.showMode = 1;
-            this.filesTilingView.UnselectAll();
-            PublicClass.opTrack[PublicClass.step - 1].Mode = this.showMode;
-        }
-        /// <summary>
-        /// 描    述：平铺列表菜单事件
-        /// 创建时间：2016-05-12
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        private void menuTilingType_Click(object sender, EventArgs e)
-        {
-            if (this.showMode == 1)
-            {
-                this.btnTilingType_Click(null, null);
-            }
-        }
-        /// <summary>
-        /// 描    述：列表视图菜单事件
-        /// 创建时间：2016-05-12
-        /// 传    参：sender：调用者；e：参数
-        /// </summary>
-        private void menuListType_Click(object sender, EventArgs e)
-        {
-            if (this.showMode == 2)
-            {
-                this.btnListType_Click(null, null);
-            }
-        }
-        #endregion
-
-        #region 基本方法
-        /// <summary>
-        /// 描    述：查找指定对象的第一个指定名称的可视子级
-        /// 创建时间：2016-05-23
-        /// 传    参：targetStartDPObj：目标对象；findChildName：寻找可视子级名称
-        /// 备    注：（范型<T>：指定查找类型）
-        /// </summary>
-        public T FindFirstVisualChild<T>(DependencyObject targetStartDPObj, string findChildName) where T : DependencyObject
-        {
-            int childCount = VisualTreeHelper.GetChildrenCount(targetStartDPObj);
-            for (int i = 0; i < childCount; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(targetStartDPObj, i);
-                if (child != null && child is T)
+                string sPlatUrl = PublicClass.strLoginServer;
+                if (string.IsNullOrEmpty(sPlatUrl))
                 {
-                    string childName = child.GetValue(FrameworkElement.NameProperty).ToString();
-                    if (childName.Equals(findChildName))
+                    return -1;
+                }
+                string sModuleID = "261";   //应用标识码
+                string sSlogan = "登录个人网盘"; //程序标语
+
+                if (login.InitDLL(ref sPlatUrl, ref sModuleID))
+                {
+                    if (login.DoLogin(ref sSlogan))
                     {
-                        return (child as T);
+                        PublicClass.userInfo = new UserInfo()
+                        {
+                            UserID = login.UserID,
+                            UserName = login.UserName,
+                            UserType = login.UserType,
+                            UserPhoto = login.PhotoPath,
+                            Token = login.Token,
+                        };
+                        return 1;
+                    }
+                    else
+                    {
+                        return 0;
                     }
                 }
-                T result = FindFirstVisualChild<T>(child, findChildName);
-                if (result != null)
+                else
                 {
-                    return result;
+                    return -2;
                 }
             }
-            return null;
-        }
-        /// <summary>
-        /// 描    述：迭代查找目标对象的第一个指定类型的祖父辈对象
-        /// 创建时间：2016-05-19
-        /// 传    参：targetDpObj：目标对象；type：外部指定类型；noFindChildType：查找类型同级还是子级
-        /// 备    注：（例子：若在四级树根中查找树节点DependencyObject，
-        ///              只需调下面这个方法：FindAncestorByType(startTreeBorderDPObj, typeof(TreeViewItem), false)）
-        /// </summary>
-        public DependencyObject FindAncestorByType(DependencyObject targetDpObj, Type type, bool noFindChildType)
-        {
-            if (targetDpObj == null)
+            catch
             {
-                return null;
+                return -3;
+            }
+        }
+
+
+        /// <summary>
+        /// 关闭登录控件
+        /// </summary>
+        private void CloseWindow()
+        {
+            login = null;
+            System.GC.Collect();
+            System.GC.WaitForFullGCComplete();
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            System.Windows.Forms.Application.DoEvents();
+            this.Close();
+        }
+
+
+        /// <summary>
+        /// 主界面加载
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            //1.1、 校验产品使用范围
+            string url = "method=GetProductUseRange&token=" + PublicClass.userInfo.Token;
+            IList<ProductBaseInfo> list = new List<ProductBaseInfo>();
+            list = DataHandle.CommonRequest<ProductBaseInfo>(url);
+            if (list[0].Error == 0)
+            {
+                if (list[0].PlatVersion == "4" && PublicClass.userInfo.UserType != 1)
+                {
+                    System.Windows.MessageBox.Show("您没有权限使用，如需使用，请联系管理员。", "温馨提示");
+                    CloseWindow();
+                }
+            }
+            else
+            {
+                System.Windows.MessageBox.Show("获取产品基础信息失败，请检查网络后重新尝试!","温馨提示");
+                CloseWindow();
+            }
+            //1.2、云平台版本界面特殊处理
+            if(cloudPlatForm_flag)
+            {
+                //关闭按钮不显示
+                btnClose.Visibility=System.Windows.Visibility.Hidden;
+                //最大化按钮位置设置
+                Canvas.SetRight(btnMax, 10);
+                //还原按钮位置设置
+                Canvas.SetRight(btnRoll, 10);
+                //最小化按钮位置设置
+                Canvas.SetRight(btnMin, 34);
+            }
+            //2、初始化定时器
+            uploadTimer.Tick += new EventHandler(UploadTimer_Tick);
+            uploadTimer.Interval = new TimeSpan(0, 0, 0, 0, 5);
+            uploadTimer.Start();
+
+            downTimer.Tick += new EventHandler(DownloadTimer_Tick);
+            downTimer.Interval = new TimeSpan(0, 0, 0, 0, 5);
+            downTimer.Start();
+
+            imgUserPhoto.Source = new BitmapImage(new Uri(PublicClass.userInfo.UserPhoto));
+            lbUserName.Content = PublicClass.userInfo.UserName;
+
+            //3、设置位置、添加操作记录
+            PublicClass.strXmlUpload = PublicClass.userInfo.UserID + "_Upload.xml";
+            PublicClass.strXmlDownload = PublicClass.userInfo.UserID + "_Download.xml";
+
+            InitFormPosition();
+            OperateTrack track = new OperateTrack()
+            {
+                Step = 1,
+                Type = 1,
+                FolderID = "",
+                FileType = -1,
+                SearchContent = "",
+                PageIndex = 1,
+                Mode = showMode,
+                NavList = null
+            };
+            PublicClass.opTrack.Add(track);
+            PublicClass.step = 1;
+
+            //4.1、获取用户使用容量信息
+            if (!InitCapacity())
+            {
+                PublicClass.PrevWriteErrorLog("用户使用容量数据异常，初始化失败！");
+                PublicClass.WriteErrorLog();
+                return;
+            }
+            //4.2、获取云盘文件
+            if (!InitFileList(1, PublicClass.folderID, 0))
+            {
+                PublicClass.PrevWriteErrorLog("用户资料数据异常，初始化失败！");
+                PublicClass.WriteErrorLog();
+                return;
+            }
+            //5、导入上传传输缓存数据
+            IList<UploadFile> uploadFileList = Upload.ImportCacheFile();
+            if (uploadFileList != null && uploadFileList.Count != 0)
+            {
+                string iconUrl = "";
+                int type = 0;
+                foreach (UploadFile item in uploadFileList)
+                {
+                    iconUrl = "";
+                    type = Upload.GetFileType(item.Suffix);
+                    switch (type)
+                    {
+                        case 1://其他文档类
+                            iconUrl = "/Images/doc_30.png";
+                            break;
+                        case 2://视频类
+                            iconUrl = "/Images/video_30.png";
+                            break;
+                        case 3://音频类
+                            iconUrl = "/Images/music_30.png";
+                            break;
+                        case 4://照片类
+                            iconUrl = "/Images/picture_30.png";
+                            break;
+                        case 5:
+                            String endTag = item.FileName.Substring(item.FileName.LastIndexOf(".") + 1, item.FileName.Length - item.FileName.LastIndexOf(".") - 1).ToLower();
+                           switch (endTag)
+                           {
+                               case "rar":
+                               case "zip":
+                               case "7z":
+                               case "ace":
+                               case "arj":
+                               case "bz2":
+                               case "cab":
+                               case "gz":
+                               case "iso":
+                               case "jar":
+                               case "lz":
+                               case "lzh":
+                               case "tar":
+                               case "uue":
+                               case "xz":
+                               case "z":
+                               case "zipx":
+                               case "001":
+                                   iconUrl = "/Images/zip_30.png";
+                                   break;
+                               default:
+                                   iconUrl = "/Images/orther_30.png";
+                                   break;
+                           }
+                        break;
+                    }
+                    if (item.State.Equals("INTERRUPT") || item.State.Equals("INQUEUE") || item.State.Equals("UPLOADING") || item.State.StartsWith("ERROR"))
+                    {
+                        UploadFileInfo file = new UploadFileInfo()
+                        {
+                            FileID = item.FileID,
+                            FileName = item.FileName,
+                            FilePath = item.FilePath,
+                            FileSize = PublicClass.SizeTranslate(item.Chunk * Upload.chunkSize)
+                                        + "/" + PublicClass.SizeTranslate(item.Blocks[0].TotalSize),
+                            Pid = item.Pid,
+                            State = "暂停中...",
+                            FileIconUrl = iconUrl,
+                            Width = (180 * (item.Percent /  100)).ToString(),
+                            IconWidth = "12",
+                            OperateImg = "Images/btnPause.png",
+                            OperateImgHover = "Images/btnPause_Click.png",
+                            OperateTips = "开始"
+                        };
+                        uploadFilesList.Add(file);
+                    }
+                    else if (item.State.Equals("STORE-SUCCESS") || item.State.Equals("UPLOAD-SUCCESS"))
+                    {
+                        FinishFileInfo file = new FinishFileInfo()
+                        {
+                            FileIconUrl = iconUrl,
+                            FileID = item.FileID,
+                            FileName = item.FileName,
+                            FilePath = item.Pid,
+                            FileSize = PublicClass.SizeTranslate(item.Blocks[0].TotalSize),
+                            TypeContent = "上传完成",
+                            TypeIconUrl = "/Images/imgUploadBg.png",
+                            UpdateTime = item.Time
+                        };
+                        finishFilesList.Add(file);
+                        tbFileCount.Text = (Convert.ToInt32(tbFileCount.Text) + 1).ToString();
+                    }
+                }
+                if (Upload.totalSize == 0)
+                {
+                    totalUploadPercent.Text = "0.00%";
+                    totalUploadProgress.Width = 0;
+                }
+                else
+                {
+                    double allUploadSizePercent = Convert.ToDouble(Math.Round(Convert.ToDecimal(Upload.totalUploadSize) / Upload.totalSize, 4));
+                    totalUploadPercent.Text = (allUploadSizePercent * 100).ToString() + "%";
+                    totalUploadProgress.Width = 620 * allUploadSizePercent;
+                    TextBlock tb = GetChildObject<TextBlock>(btnAllOperate_Upload, "tb");
+                    btnAllOperate_Upload.Tag = "0";
+                    tb.Text = "全部开始";
+                }
+            }
+            //6、导入下载传输缓存数据
+            IList<DownloadFile> downloadFileList = Download.ImportCacheFile();
+            if (downloadFileList != null && downloadFileList.Count != 0)
+            {
+                string iconUrl = "";
+                int type = 0;
+                foreach (DownloadFile item in downloadFileList)
+                {
+                    iconUrl = "";
+                    type = item.FileType;
+                    switch (type)
+                    {
+                        case 1://其他文档类
+                            iconUrl = "/Images/doc_30.png";
+                            break;
+                        case 2://视频类
+                            iconUrl = "/Images/video_30.png";
+                            break;
+                        case 3://音频类
+                            iconUrl = "/Images/music_30.png";
+                            break;
+                        case 4://照片类
+                            iconUrl = "/Images/picture_30.png";
+                            break;
+                        case 5:
+                            String endTag = item.FileName.Substring(item.FileName.LastIndexOf(".") + 1, item.FileName.Length - item.FileName.LastIndexOf(".") - 1).ToLower();
+                            switch (endTag)
+                            {
+                                case "rar":
+                                case "zip":
+                                case "7z":
+                                case "ace":
+                                case "arj":
+                                case "bz2":
+                                case "cab":
+                                case "gz":
+                                case "iso":
+                                case "jar":
+                                case "lz":
+                                case "lzh":
+                                case "tar":
+                                case "uue":
+                                case "xz":
+                                case "z":
+                                case "zipx":
+                                case "001":
+                                    iconUrl = "/Images/zip_30.png";
+                                    break;
+                                default:
+                                    iconUrl = "/Images/orther_30.png";
+                                    break;
+                            }
+                            break;
+                    }
+                    if (item.State.Equals("INTERRUPT") || item.State.Equals("INQUEUE") || item.State.Equals("SENDING") || item.State.StartsWith("ERROR"))
+                    {
+                        DownFileInfo file = new DownFileInfo()
+                        {
+                            FileID = item.FileID,
+                            FileName = item.FileName,
+                            FileSize = PublicClass.SizeTranslate(item.DownSize)
+                                        + "/" + PublicClass.SizeTranslate(item.FileSize),
+                            FileIconUrl = iconUrl,
+                            DirPath = item.DirPath,
+                            State = "暂停中...",
+                            Width = (item.FileSize == 0 ? 0 : 180 * (Math.Round(Convert.ToDecimal(item.DownSize) / item.FileSize, 4))).ToString(),
+                            IconWidth = "12",
+                            OperateImg = "Images/btnPause.png",
+                            OperateImgHover = "Images/btnPause_Click.png",
+                            OperateTips="开始"
+                        };
+                        downFilesList.Add(file);
+                    }
+                    else if (item.State.Equals("SUCCESS"))
+                    {
+                        FinishFileInfo file = new FinishFileInfo()
+                        {
+                            FileIconUrl = iconUrl,
+                            FileID = item.FileID,
+                            FileName = item.FileName,
+                            FilePath = item.DirPath,
+                            FileSize = PublicClass.SizeTranslate(item.FileSize),
+                            TypeContent = "下载完成",
+                            TypeIconUrl = "/Images/btnDownLIst.png",
+                            UpdateTime = item.Time
+                        };
+                        finishFilesList.Add(file);
+                        tbFileCount.Text = (Convert.ToInt32(tbFileCount.Text) + 1).ToString();
+                    }
+                }
+                if (Download.totalSize == 0)
+                {
+                    tbDownPercent.Text = "0.00%";
+                    totalDownProgress.Width = 0;
+                }
+                else
+                {
+                    double allDownSizePercent = Convert.ToDouble(Math.Round(Convert.ToDecimal(Download.totalDownSize) / Download.totalSize, 4)) * 100;
+                    tbDownPercent.Text = allDownSizePercent.ToString() + "%";
+                    totalDownProgress.Width =620 * (allDownSizePercent / 100);
+                    TextBlock tb = GetChildObject<TextBlock>(btnAllOperate_Down, "tb");
+                    btnAllOperate_Down.Tag = "0";
+                    tb.Text = "全部开始";
+                }
+            }
+            //初始化传输列表个数与宽度
+            Label label = GetChildObject<Label>(btnShowP, "transportText");
+            int transportCount = uploadFilesList.Count + downFilesList.Count;
+            if (transportCount == 0)
+            {
+                label.Content = "传输列表";
+                btnShowP.Width = 100;
+            }
+            if (transportCount > 0 && transportCount < 10)
+            {
+                label.Content = "传输列表(" + transportCount + ")";
+                btnShowP.Width = 116;
+            }
+            if (transportCount >= 10 && transportCount < 100)
+            {
+                label.Content = "传输列表(" + transportCount + ")";
+                btnShowP.Width = 122;
+            }
+            if (transportCount >= 100 && transportCount < 1000)
+            {
+                label.Content = "传输列表(" + transportCount + ")";
+                btnShowP.Width = 130;
+            }
+            if (transportCount >= 1000)
+            {
+                label.Content = "传输列表(999+)";
+                btnShowP.Width = 140;
             }
 
-            if (noFindChildType ? targetDpObj.GetType() == type : targetDpObj.GetType() == type || targetDpObj.GetType().IsSubclassOf(type))
+            //数据绑定
+            listPath.ItemsSource = navList;
+            lvUploadFiles.ItemsSource = uploadFilesList;
+            if (uploadFilesList.Count == 0)
             {
-                return targetDpObj;
+                noContentTips1.Visibility = Visibility.Visible;
+                noContentTipsWord.Text = "当前没有上传任务～";
+                bdUploadHead.Visibility=Visibility.Hidden;
+                lvUploadFiles.Visibility=Visibility.Hidden;
             }
-            return FindAncestorByType(GetParent(targetDpObj), type, noFindChildType);
+            lvDownFiles.ItemsSource = downFilesList;
+            lvFinishFiles.ItemsSource = finishFilesList;
         }
+
         /// <summary>
-        /// 描    述：迭代查找目标对象的第一个指定类型的祖父辈对象
-        /// 创建时间：2016-05-19
-        /// 传    参：targetDpObj：目标对象
-        /// 备    注：（例子：若在四级树根中查找树节点TreeViewItem，则下面这个方法：FindAncestorByType<TreeViewItem>(startTreeBorderDPObj)）
+        /// UI权限过滤
         /// </summary>
-        public T FindAncestorByType<T>(DependencyObject targetDpObj) where T : DependencyObject
+        public void InitUIPIFilter()
         {
-            if (targetDpObj == null)
+            try
             {
-                return null;
+                Win32.ChangeWindowMessageFilter(563, 1);//WM_DROPFILES
+                Win32.ChangeWindowMessageFilter(74, 1);//WM_COPYDATA
+                Win32.ChangeWindowMessageFilter(73, 1);//WM_COPYGLOBALDATA
             }
-            if (targetDpObj is T)
+            catch (Exception ex)
             {
-                return (T)targetDpObj;
+                PublicClass.PrevWriteErrorLog(ex.ToString(), PublicClass.GetCurFileName(), PublicClass.GetCurLineNum());
+                PublicClass.WriteErrorLog();
             }
-            return FindAncestorByType<T>(GetParent(targetDpObj));
         }
+
         /// <summary>
-        /// 描    述：将服务器返回的名称转换为单级本地文件名
+        /// 初始化句柄
         /// </summary>
-        private static string ToLocalName(string name)
+        /// <param name="e"></param>
+        protected override void OnSourceInitialized(EventArgs e)
         {
-            if (name == null)
+            base.OnSourceInitialized(e);
+
+            HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
+            if (source != null)
             {
-                return name;
+                //注册程序打开时监视事件
+                IntPtr handle = source.Handle;
+                source.AddHook(new HwndSourceHook(WndProc));
             }
-            foreach (char c in System.IO.Path.GetInvalidFileNameChars())
+        }
+
+        /// <summary>
+        /// 窗口事件处理
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            //令牌过期
+            if (msg == ((int)RegisterWindowMessage("TokenExpired")))
             {
-                name = name.Replace(c, '_');
+                LogoutFunc();
+                mbWindow = new MessageBoxWindow();
+                mbWindow.winWidth = 420;
+                mbWindow.tipsType = 2;
+                mbWindow.tipsIconUrl = string.Format("{0}\\Images\\errorTipsIcon.png",System.Windows.Forms.Application.StartupPath);
+                mbWindow.tipsContent = "与服务器断开链接，请重新登录！";
+                mbWindow.InitFormContent();
+                mbWindow.Owner = this;
+                mbWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                mbWindow.ShowDialog();
+                //打开登录窗口
+                string sPlatUrl = PublicClass.strLoginServer;
+                string sModuleID = "261";   //应用标识码
+                string sSlogan = "登录个人网盘"; //程序标语
+                if (login.InitDLL(ref sPlatUrl, ref sModuleID))
+                {
+                    if (login.DoLogin(ref sSlogan))
+                    {
+                        PublicClass.userInfo = new UserInfo()
+                        {
+                            UserID = login.UserID,
+                            UserName = login.UserName,
+                            UserType = login.UserType,
+                            UserPhoto = login.PhotoPath,
+                            Token = login.Token
+                        };
+                        this.Show();
+                    }
+                    else
+                    {
+                        CloseWindow();
+                    }
+                }
+                else
+                {
+                    CloseWindow();
+                }
+
             }
-            if (name.Length > 0 && name.Trim('.', ' ').Length == 0)
+            return IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// 权限信息失效，数据保存，函数退出到云盘状态
+        /// </summary>
+        private void LogoutFunc()
+        {
+            try
             {
-                name = "_" + name;
+                //终止上传线程
+                if (Upload.threadUpload != null)
+                {
+                    if (Upload.stream != null)
+                    {
+                        Upload.stream.Dispose();
+                        Upload.stream.Close();
+                    }
+                    Upload.threadUpload.Abort();
+                }
+                //终止上传请求
+                if (PublicClass.uploadReq != null)
+                {
+                    PublicClass.uploadReq.Abort();
+                }
+                //终止下载线程
+                if (Download.threadDownload != null)
+                {
+                    Download.threadDownload.Abort();
+                }
+                Upload.uploadState = "IDLE";
+                Download.downloadState = "IDLE";
+                //终止下载请求
+                if (PublicClass.downloadReq != null)
+                {
+                    PublicClass.downloadReq.Abort();
+                }
+
+                //4、按照当前的状态，更改为等待状态，并更新存储xml  把上传文件的列表中播送状态更改为继续，在存储
+                if (uploadFilesList.Count > 0)
+                {
+                    DataHandle.UpdateStoreUploadFileByLogout();
+                }
+                if (downFilesList.Count > 0)
+                {
+                    DataHandle.UpdateStoreDownFileByLogout();
+                }
             }
-            return name;
+            catch
+            {
+            }
+            //隐藏
+            Hide();
         }
         #endregion
+
     }
 }
