@@ -23,8 +23,7 @@ namespace PersonDiskApp
                 return null;
             }
             result = "[" + result + "]";
-            IList<T> list = PublicClass.JsonStringToList<T>(@result, 1);
-            return list;
+            return PublicClass.JsonStringToList<T>(result, 1);
         }
 
         /// <summary>
@@ -45,8 +44,7 @@ namespace PersonDiskApp
             }
             //2--json解析
             result = "[" + result + "]";
-            IList<T> list = PublicClass.JsonStringToList<T>(@result, 1);
-            return list;
+            return PublicClass.JsonStringToList<T>(result, 1);
         }
 
 
@@ -207,39 +205,39 @@ namespace PersonDiskApp
                 }
                 XmlElement xEle = xDoc.CreateElement("LogData");
                 xEle.SetAttribute("Id", file.FileID);
-                XmlElement xEle1 = xDoc.CreateElement("param");
-                xEle1.SetAttribute("Value", file.FileID);
-                xEle1.SetAttribute("Key", "FileID");
-                xEle.AppendChild(xEle1);
-                XmlElement xEle2 = xDoc.CreateElement("param");
-                xEle2.SetAttribute("Value", file.FilePath);
-                xEle2.SetAttribute("Key", "FilePath");
-                xEle.AppendChild(xEle2);
-                XmlElement xEle3 = xDoc.CreateElement("param");
-                xEle3.SetAttribute("Value", file.Chunk.ToString());
-                xEle3.SetAttribute("Key", "Chunk");
-                xEle.AppendChild(xEle3);
-                XmlElement xEle4 = xDoc.CreateElement("param");
-                xEle4.SetAttribute("Value", file.Percent.ToString());
-                xEle4.SetAttribute("Key", "Percent");
-                xEle.AppendChild(xEle4);
-                XmlElement xEle5 = xDoc.CreateElement("param");
-                xEle5.SetAttribute("Value", file.Pid);
-                xEle5.SetAttribute("Key", "Pid");
-                xEle.AppendChild(xEle5);
-                XmlElement xEle6 = xDoc.CreateElement("param");
-                xEle6.SetAttribute("Value", file.State);
-                xEle6.SetAttribute("Key", "State");
-                xEle.AppendChild(xEle6);
+                XmlElement xEleFileID = xDoc.CreateElement("param");
+                xEleFileID.SetAttribute("Value", file.FileID);
+                xEleFileID.SetAttribute("Key", "FileID");
+                xEle.AppendChild(xEleFileID);
+                XmlElement xEleFilePath = xDoc.CreateElement("param");
+                xEleFilePath.SetAttribute("Value", file.FilePath);
+                xEleFilePath.SetAttribute("Key", "FilePath");
+                xEle.AppendChild(xEleFilePath);
+                XmlElement xEleChunk = xDoc.CreateElement("param");
+                xEleChunk.SetAttribute("Value", file.Chunk.ToString());
+                xEleChunk.SetAttribute("Key", "Chunk");
+                xEle.AppendChild(xEleChunk);
+                XmlElement xElePercent = xDoc.CreateElement("param");
+                xElePercent.SetAttribute("Value", file.Percent.ToString());
+                xElePercent.SetAttribute("Key", "Percent");
+                xEle.AppendChild(xElePercent);
+                XmlElement xElePid = xDoc.CreateElement("param");
+                xElePid.SetAttribute("Value", file.Pid);
+                xElePid.SetAttribute("Key", "Pid");
+                xEle.AppendChild(xElePid);
+                XmlElement xEleState = xDoc.CreateElement("param");
+                xEleState.SetAttribute("Value", file.State);
+                xEleState.SetAttribute("Key", "State");
+                xEle.AppendChild(xEleState);
                 /* 新增上传时间 */
-                XmlElement xEle7 = xDoc.CreateElement("param");
-                xEle7.SetAttribute("Value", DateTime.Now.ToString("yyyy-MM-dd"));
-                xEle7.SetAttribute("Key", "Time");
-                xEle.AppendChild(xEle7);
-                XmlElement xEle8 = xDoc.CreateElement("param");
-                xEle8.SetAttribute("Value", file.Suffix);
-                xEle8.SetAttribute("Key", "Suffix");
-                xEle.AppendChild(xEle8);
+                XmlElement xEleTime = xDoc.CreateElement("param");
+                xEleTime.SetAttribute("Value", DateTime.Now.ToString("yyyy-MM-dd"));
+                xEleTime.SetAttribute("Key", "Time");
+                xEle.AppendChild(xEleTime);
+                XmlElement xEleSuffix = xDoc.CreateElement("param");
+                xEleSuffix.SetAttribute("Value", file.Suffix);
+                xEleSuffix.SetAttribute("Key", "Suffix");
+                xEle.AppendChild(xEleSuffix);
                 node.AppendChild(xEle);
 
                 try
@@ -331,11 +329,11 @@ namespace PersonDiskApp
                     {
                         if (Upload.file != null && Upload.file.FileID.Equals(xNode.Attributes["Id"].Value))
                         {
-                            foreach (XmlNode xNode1 in xNode.ChildNodes)
+                            foreach (XmlNode xParam in xNode.ChildNodes)
                             {
-                                if (xNode1.Attributes["Key"].Value.Equals("Chunk"))
+                                if (xParam.Attributes["Key"].Value.Equals("Chunk"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     if (chunk == "")
                                     {
                                         xEle.SetAttribute("Value", Upload.file.Chunk + "");
@@ -345,9 +343,9 @@ namespace PersonDiskApp
                                         xEle.SetAttribute("Value", chunk);
                                     }
                                 }
-                                if (xNode1.Attributes["Key"].Value.Equals("Percent"))
+                                if (xParam.Attributes["Key"].Value.Equals("Percent"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     if (percent == "")
                                     {
                                         xEle.SetAttribute("Value", Upload.file.Percent + "");
@@ -357,9 +355,9 @@ namespace PersonDiskApp
                                         xEle.SetAttribute("Value", percent);
                                     }
                                 }
-                                if (xNode1.Attributes["Key"].Value.Equals("State"))
+                                if (xParam.Attributes["Key"].Value.Equals("State"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     if (state == "")
                                     {
                                         xEle.SetAttribute("Value", Upload.file.State);
@@ -391,13 +389,13 @@ namespace PersonDiskApp
                     xDoc.Load(strFile);
                     foreach (XmlNode xNode in xDoc.DocumentElement.ChildNodes)
                     {
-                        foreach (XmlNode xNode1 in xNode.ChildNodes)
+                        foreach (XmlNode xParam in xNode.ChildNodes)
                         {
-                            if (xNode1.Attributes["Key"].Value.Equals("State"))
+                            if (xParam.Attributes["Key"].Value.Equals("State"))
                             {
-                                if (xNode1.Attributes["Value"].Value != "STORE-SUCCESS" && xNode1.Attributes["Value"].Value != "UPLOAD-SUCCESS" && xNode1.Attributes["Value"].Value != "DELETE" && !xNode1.Attributes["Value"].Value.StartsWith("ERROR"))
+                                if (xParam.Attributes["Value"].Value != "STORE-SUCCESS" && xParam.Attributes["Value"].Value != "UPLOAD-SUCCESS" && xParam.Attributes["Value"].Value != "DELETE" && !xParam.Attributes["Value"].Value.StartsWith("ERROR"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     xEle.SetAttribute("Value", "INTERRUPT");
                                 }
                             }
@@ -422,11 +420,11 @@ namespace PersonDiskApp
                 {
                     xDoc.Load(strFile);
                     XmlNode xNode = xDoc.DocumentElement;
-                    foreach (XmlNode xNode1 in xNode.ChildNodes)
+                    foreach (XmlNode xLog in xNode.ChildNodes)
                     {
-                        if (fileID.Equals(xNode1.Attributes["Id"].Value))
+                        if (fileID.Equals(xLog.Attributes["Id"].Value))
                         {
-                            xNode.RemoveChild(xNode1);
+                            xNode.RemoveChild(xLog);
                         }
                     }
                     xDoc.Save(strFile);
@@ -450,24 +448,24 @@ namespace PersonDiskApp
                     XmlNodeList xNodes = xNode.ChildNodes;
                     for (int i = xNodes.Count - 1; i >= 0; i--)
                     {
-                        XmlNode xNode1 = xNodes[i];
-                        foreach (XmlNode xNode2 in xNode1.ChildNodes)
+                        XmlNode xLog = xNodes[i];
+                        foreach (XmlNode xParam in xLog.ChildNodes)
                         {
-                            if (xNode2.Attributes["Key"].Value.Equals("State"))
+                            if (xParam.Attributes["Key"].Value.Equals("State"))
                             {
                                 if (type == 1)
                                 {
-                                    if (xNode2.Attributes["Value"].Value.Equals("UPLOAD-SUCCESS") || xNode2.Attributes["Value"].Value.Equals("STORE-SUCCESS"))
+                                    if (xParam.Attributes["Value"].Value.Equals("UPLOAD-SUCCESS") || xParam.Attributes["Value"].Value.Equals("STORE-SUCCESS"))
                                     {
-                                        xNode.RemoveChild(xNode1);
+                                        xNode.RemoveChild(xLog);
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    if (!xNode2.Attributes["Value"].Value.Equals("UPLOAD-SUCCESS") && !xNode2.Attributes["Value"].Value.Equals("STORE-SUCCESS"))
+                                    if (!xParam.Attributes["Value"].Value.Equals("UPLOAD-SUCCESS") && !xParam.Attributes["Value"].Value.Equals("STORE-SUCCESS"))
                                     {
-                                        xNode.RemoveChild(xNode1);
+                                        xNode.RemoveChild(xLog);
                                         break;
                                     }
                                 }
@@ -506,43 +504,43 @@ namespace PersonDiskApp
                 }
                 XmlElement xEle = xDoc.CreateElement("LogData");
                 xEle.SetAttribute("Id", file.FileID);
-                XmlElement xEle1 = xDoc.CreateElement("param");
-                xEle1.SetAttribute("Value", file.FileID);
-                xEle1.SetAttribute("Key", "FileID");
-                xEle.AppendChild(xEle1);
-                XmlElement xEle2 = xDoc.CreateElement("param");
-                xEle2.SetAttribute("Value", file.FileName);
-                xEle2.SetAttribute("Key", "FileName");
-                xEle.AppendChild(xEle2);
-                XmlElement xEle3 = xDoc.CreateElement("param");
-                xEle3.SetAttribute("Value", file.FileType + "");
-                xEle3.SetAttribute("Key", "FileType");
-                xEle.AppendChild(xEle3);
-                XmlElement xEle4 = xDoc.CreateElement("param");
-                xEle4.SetAttribute("Value", file.DirPath);
-                xEle4.SetAttribute("Key", "DirPath");
-                xEle.AppendChild(xEle4);
-                XmlElement xEle5 = xDoc.CreateElement("param");
-                xEle5.SetAttribute("Value", file.FtpPath);
-                xEle5.SetAttribute("Key", "FtpPath");
-                xEle.AppendChild(xEle5);
-                XmlElement xEle6 = xDoc.CreateElement("param");
-                xEle6.SetAttribute("Value", file.DownSize + "");
-                xEle6.SetAttribute("Key", "DownSize");
-                xEle.AppendChild(xEle6);
-                XmlElement xEle7 = xDoc.CreateElement("param");
-                xEle7.SetAttribute("Value", file.FileSize + "");
-                xEle7.SetAttribute("Key", "FileSize");
-                xEle.AppendChild(xEle7);
-                XmlElement xEle8 = xDoc.CreateElement("param");
-                xEle8.SetAttribute("Value", file.State);
-                xEle8.SetAttribute("Key", "State");
-                xEle.AppendChild(xEle8);
+                XmlElement xEleFileID = xDoc.CreateElement("param");
+                xEleFileID.SetAttribute("Value", file.FileID);
+                xEleFileID.SetAttribute("Key", "FileID");
+                xEle.AppendChild(xEleFileID);
+                XmlElement xEleFileName = xDoc.CreateElement("param");
+                xEleFileName.SetAttribute("Value", file.FileName);
+                xEleFileName.SetAttribute("Key", "FileName");
+                xEle.AppendChild(xEleFileName);
+                XmlElement xEleFileType = xDoc.CreateElement("param");
+                xEleFileType.SetAttribute("Value", file.FileType + "");
+                xEleFileType.SetAttribute("Key", "FileType");
+                xEle.AppendChild(xEleFileType);
+                XmlElement xEleDirPath = xDoc.CreateElement("param");
+                xEleDirPath.SetAttribute("Value", file.DirPath);
+                xEleDirPath.SetAttribute("Key", "DirPath");
+                xEle.AppendChild(xEleDirPath);
+                XmlElement xEleFtpPath = xDoc.CreateElement("param");
+                xEleFtpPath.SetAttribute("Value", file.FtpPath);
+                xEleFtpPath.SetAttribute("Key", "FtpPath");
+                xEle.AppendChild(xEleFtpPath);
+                XmlElement xEleDownSize = xDoc.CreateElement("param");
+                xEleDownSize.SetAttribute("Value", file.DownSize + "");
+                xEleDownSize.SetAttribute("Key", "DownSize");
+                xEle.AppendChild(xEleDownSize);
+                XmlElement xEleFileSize = xDoc.CreateElement("param");
+                xEleFileSize.SetAttribute("Value", file.FileSize + "");
+                xEleFileSize.SetAttribute("Key", "FileSize");
+                xEle.AppendChild(xEleFileSize);
+                XmlElement xEleState = xDoc.CreateElement("param");
+                xEleState.SetAttribute("Value", file.State);
+                xEleState.SetAttribute("Key", "State");
+                xEle.AppendChild(xEleState);
                 /* 新增时间 */
-                XmlElement xEle9 = xDoc.CreateElement("param");
-                xEle9.SetAttribute("Value", DateTime.Now.ToString("yyyy-MM-dd"));
-                xEle9.SetAttribute("Key", "Time");
-                xEle.AppendChild(xEle9);
+                XmlElement xEleTime = xDoc.CreateElement("param");
+                xEleTime.SetAttribute("Value", DateTime.Now.ToString("yyyy-MM-dd"));
+                xEleTime.SetAttribute("Key", "Time");
+                xEle.AppendChild(xEleTime);
                 node.AppendChild(xEle);
                 try
                 {
@@ -629,16 +627,16 @@ namespace PersonDiskApp
                     {
                         if (Download.file != null && Download.file.FileID.Equals(xNode.Attributes["Id"].Value))
                         {
-                            foreach (XmlNode xNode1 in xNode.ChildNodes)
+                            foreach (XmlNode xParam in xNode.ChildNodes)
                             {
-                                if (xNode1.Attributes["Key"].Value.Equals("DownSize"))
+                                if (xParam.Attributes["Key"].Value.Equals("DownSize"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     xEle.SetAttribute("Value", downSize + "");
                                 }
-                                if (xNode1.Attributes["Key"].Value.Equals("State"))
+                                if (xParam.Attributes["Key"].Value.Equals("State"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     xEle.SetAttribute("Value", Download.file.State);
                                 }
                             }
@@ -663,13 +661,13 @@ namespace PersonDiskApp
                     xDoc.Load(strFile);
                     foreach (XmlNode xNode in xDoc.DocumentElement.ChildNodes)
                     {
-                        foreach (XmlNode xNode1 in xNode.ChildNodes)
+                        foreach (XmlNode xParam in xNode.ChildNodes)
                         {
-                            if (xNode1.Attributes["Key"].Value.Equals("State"))
+                            if (xParam.Attributes["Key"].Value.Equals("State"))
                             {
-                                if (!xNode1.Attributes["Value"].Value.Equals("DELETE") && !xNode1.Attributes["Value"].Value.Equals("SUCCESS") && !xNode1.Attributes["Value"].Value.StartsWith("ERROR"))
+                                if (!xParam.Attributes["Value"].Value.Equals("DELETE") && !xParam.Attributes["Value"].Value.Equals("SUCCESS") && !xParam.Attributes["Value"].Value.StartsWith("ERROR"))
                                 {
-                                    XmlElement xEle = (XmlElement)xNode1;
+                                    XmlElement xEle = (XmlElement)xParam;
                                     xEle.SetAttribute("Value", "INTERRUPT");
                                 }
                             }
@@ -694,11 +692,11 @@ namespace PersonDiskApp
                 {
                     xDoc.Load(strFile);
                     XmlNode xNode = xDoc.DocumentElement;
-                    foreach (XmlNode xNode1 in xNode.ChildNodes)
+                    foreach (XmlNode xLog in xNode.ChildNodes)
                     {
-                        if (fileID.Equals(xNode1.Attributes["Id"].Value))
+                        if (fileID.Equals(xLog.Attributes["Id"].Value))
                         {
-                            xNode.RemoveChild(xNode1);
+                            xNode.RemoveChild(xLog);
                         }
                     }
                     xDoc.Save(strFile);
@@ -722,24 +720,24 @@ namespace PersonDiskApp
                     XmlNodeList xNodes = xNode.ChildNodes;
                     for (int i = xNodes.Count - 1; i >= 0; i--)
                     {
-                        XmlNode xNode1 = xNodes[i];
-                        foreach (XmlNode xNode2 in xNode1.ChildNodes)
+                        XmlNode xLog = xNodes[i];
+                        foreach (XmlNode xParam in xLog.ChildNodes)
                         {
-                            if (xNode2.Attributes["Key"].Value.Equals("State"))
+                            if (xParam.Attributes["Key"].Value.Equals("State"))
                             {
                                 if (type == 1)
                                 {
-                                    if (xNode2.Attributes["Value"].Value.Equals("SUCCESS"))
+                                    if (xParam.Attributes["Value"].Value.Equals("SUCCESS"))
                                     {
-                                        xNode.RemoveChild(xNode1);
+                                        xNode.RemoveChild(xLog);
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    if (!xNode2.Attributes["Value"].Value.Equals("SUCCESS"))
+                                    if (!xParam.Attributes["Value"].Value.Equals("SUCCESS"))
                                     {
-                                        xNode.RemoveChild(xNode1);
+                                        xNode.RemoveChild(xLog);
                                         break;
                                     }
                                 }

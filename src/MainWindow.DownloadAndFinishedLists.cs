@@ -17,8 +17,8 @@ namespace PersonDiskApp
         /// </summary>
         private void btnDownlistOp_Click(object sender, RoutedEventArgs e)
         {
-            var uploadbtn = e.OriginalSource as Button;
-            string fileid = uploadbtn.Tag.ToString();
+            var opbtn = e.OriginalSource as Button;
+            string fileid = opbtn.Tag.ToString();
             DownloadFile df = null;
             int stateCount = 0;
             for (int i = 0; i < Download.filesList.Count; i++)

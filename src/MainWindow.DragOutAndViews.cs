@@ -30,7 +30,7 @@ namespace PersonDiskApp
                 e.Action = DragAction.Cancel;
                 return;
             }
-            if (e.KeyStates == 0) // 拖拽完成
+            if (e.KeyStates == DragDropKeyStates.None) // 拖拽完成
             {
                 e.Action = DragAction.Drop;
                 System.Drawing.Point p = new System.Drawing.Point()
@@ -42,8 +42,8 @@ namespace PersonDiskApp
                 Point wBottomRight = new Point(this.Left + this.Width, this.Top + this.Height);
                 Point wp = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(new Point(p.X, p.Y));
                 // 判断落点是否在程序外部
-                bool isContain = !(wp.X >= wTopLeft.X && wp.X <= wBottomRight.X && wp.Y >= wTopLeft.Y && wp.Y <= wBottomRight.Y);
-                if (isContain)
+                bool isOutside = !(wp.X >= wTopLeft.X && wp.X <= wBottomRight.X && wp.Y >= wTopLeft.Y && wp.Y <= wBottomRight.Y);
+                if (isOutside)
                 {
                     string dropUrl = Win32.GetDropUrl(p);
                     dropUrl = (dropUrl == "") ? Environment.GetFolderPath(Environment.SpecialFolder.Desktop) : dropUrl;
@@ -90,7 +90,7 @@ namespace PersonDiskApp
                             string fileName = ToLocalName(downFiles[i].FileName);	// 重命名后文件名
                             string localPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
                             int dotIndex = fileName.LastIndexOf(".");
-                            string newfileName = dotIndex >= 0 ? fileName.Substring(0, dotIndex) : fileName;
+                            string baseName = dotIndex >= 0 ? fileName.Substring(0, dotIndex) : fileName;
                             string suffix = dotIndex >= 0 ? fileName.Substring(dotIndex + 1) : "";
 
                             if (System.IO.File.Exists(localPath) || System.IO.File.Exists(localPath + ".part"))
@@ -98,7 +98,7 @@ namespace PersonDiskApp
                                 int number = 1;
                                 while (true)
                                 {
-                                    fileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", newfileName, number, suffix) : string.Format("{0}({1})", newfileName, number);
+                                    fileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", baseName, number, suffix) : string.Format("{0}({1})", baseName, number);
                                     string renameLocalPath = string.Format("{0}\\{1}", downFiles[i].DownPath, fileName);
                                     string renameLocalTempPath = string.Format("{0}\\{1}.part", downFiles[i].DownPath, fileName);
                                     if (!System.IO.File.Exists(renameLocalPath) && !System.IO.File.Exists(renameLocalTempPath)) // 名称无重复则结束
@@ -165,7 +165,7 @@ namespace PersonDiskApp
                                 FileID = downFiles[i].FileID,
                                 FileName = downFiles[i].FileName,
                                 FileIconUrl = iconUrl,
-                                FileSize = "0B/" + PublicClass.SizeTranslate((decimal)downFiles[i].FileSize),
+                                FileSize = "0B/" + PublicClass.SizeTranslate(downFiles[i].FileSize),
                                 State = "等待下载中...",
                                 Width = "0",
                                 IconWidth = "12",
@@ -231,27 +231,27 @@ namespace PersonDiskApp
         public void LoopDownFiles(string fileID, string localPath, out IList<DropFileInfo> downFiles)
         {
             downFiles = new List<DropFileInfo>();
-            string param1 = "method=GetAllFilesByFolderIDForCS&token=" + PublicClass.userInfo.Token + "&params=" + fileID;
-            IList<MainResInfo> source1 = new List<MainResInfo>();
-            source1 = DataHandle.CommonRequest<MainResInfo>(param1);
-            if (source1 == null || source1.Count == 0 || source1[0].Data == null || source1[0].Data.Length == 0)
+            string strRequest = "method=GetAllFilesByFolderIDForCS&token=" + PublicClass.userInfo.Token + "&params=" + fileID;
+            IList<MainResInfo> resList = new List<MainResInfo>();
+            resList = DataHandle.CommonRequest<MainResInfo>(strRequest);
+            if (resList == null || resList.Count == 0 || resList[0].Data == null || resList[0].Data.Length == 0)
             {
                 return;
             }
             IList<FileInfo> files = new List<FileInfo>();
             // 处理主资源信息
-            for (int i = 0; i < source1[0].Data.Length; i++)
+            for (int i = 0; i < resList[0].Data.Length; i++)
             {
-                if (source1[0].Data[i].FileType != 0)	// 不是文件夹、拼接主资源列表下载信息
+                if (resList[0].Data[i].FileType != 0)	// 不是文件夹、拼接主资源列表下载信息
                 {
                     downFiles.Add(new DropFileInfo()
                     {
-                        FileID = source1[0].Data[i].FileID,
-                        FilePath = source1[0].Data[i].FilePath,
-                        FileName = Uri.UnescapeDataString(source1[0].Data[i].FileName),
-                        FileSize = source1[0].Data[i].FileSize,
-                        FileType = source1[0].Data[i].FileType,
-                        PID = source1[0].Data[i].PID,
+                        FileID = resList[0].Data[i].FileID,
+                        FilePath = resList[0].Data[i].FilePath,
+                        FileName = Uri.UnescapeDataString(resList[0].Data[i].FileName),
+                        FileSize = resList[0].Data[i].FileSize,
+                        FileType = resList[0].Data[i].FileType,
+                        PID = resList[0].Data[i].PID,
                         DownPath = ""
                     });
                     continue;
@@ -259,9 +259,9 @@ namespace PersonDiskApp
 
                 //-------------文件夹，处理文件夹路径（递归创建本地文件夹）
                 // 解码名称
-                source1[0].Data[i].FileName = ToLocalName(Uri.UnescapeDataString(source1[0].Data[i].FileName));
+                resList[0].Data[i].FileName = ToLocalName(Uri.UnescapeDataString(resList[0].Data[i].FileName));
                 // 获取并创建当前文件夹
-                if (source1[0].Data[i].FileID.Equals(fileID))
+                if (resList[0].Data[i].FileID.Equals(fileID))
                 {
                     string currentDir = "";
                     int number = 1;	// 已存在文件夹累加器
@@ -270,12 +270,12 @@ namespace PersonDiskApp
                     {
                         localPath = localPath + "\\";
                     }
-                    currentDir = localPath + source1[0].Data[i].FileName;
+                    currentDir = localPath + resList[0].Data[i].FileName;
                     while (true)
                     {
                         if (Directory.Exists(currentDir))
                         {
-                            currentDir = String.Concat(localPath, source1[0].Data[i].FileName, "(", number, ")");
+                            currentDir = String.Concat(localPath, resList[0].Data[i].FileName, "(", number, ")");
                         }
                         else
                         {
@@ -284,9 +284,9 @@ namespace PersonDiskApp
                         }
                         number++;
                     }
-                    source1[0].Data[i].FilePath = currentDir;
+                    resList[0].Data[i].FilePath = currentDir;
                 }
-                files.Add(source1[0].Data[i]);
+                files.Add(resList[0].Data[i]);
             }
 
             // 处理文件夹信息
@@ -666,13 +666,13 @@ namespace PersonDiskApp
                         PublicClass.navList.Add(ot.NavList[i]);
                     }
                     PublicClass.navTabIndex = ot.NavList[ot.NavList.Count - 1].Index + 1;
-                    int temp = PublicClass.navList.Count - 4;
-                    if (temp > 0)	// 大于4进入导航
+                    int hiddenCount = PublicClass.navList.Count - 4;
+                    if (hiddenCount > 0)	// 大于4进入导航
                     {
                         string tooltips = "";
-                        for (int i = 0; i < temp; i++)
+                        for (int i = 0; i < hiddenCount; i++)
                         {
-                            if (i == (temp - 1))
+                            if (i == (hiddenCount - 1))
                             {
                                 tooltips += PublicClass.navList[i].FolderName;
                             }
@@ -683,14 +683,14 @@ namespace PersonDiskApp
                         }
                         this.navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = tooltips });
 
-                        for (int i = temp; i < PublicClass.navList.Count; i++)
+                        for (int i = hiddenCount; i < PublicClass.navList.Count; i++)
                         {
-                            string tfolderName = PublicClass.navList[i].FolderName;
-                            tfolderName = tfolderName.Length > 4 ? tfolderName.Substring(0, 4) + ".." : tfolderName;
+                            string navFolderName = PublicClass.navList[i].FolderName;
+                            navFolderName = navFolderName.Length > 4 ? navFolderName.Substring(0, 4) + ".." : navFolderName;
                             this.navList.Add(new NavTab
                             {
                                 FolderID = PublicClass.navList[i].FolderID,
-                                FolderName = tfolderName,
+                                FolderName = navFolderName,
                                 ToolTips = PublicClass.navList[i].ToolTips,
                                 Index = PublicClass.navList[i].Index
                             });
@@ -700,12 +700,12 @@ namespace PersonDiskApp
                     {
                         for (int i = 0; i < PublicClass.navList.Count; i++)
                         {
-                            string tfolderName = PublicClass.navList[i].FolderName;
-                            tfolderName = tfolderName.Length > 4 ? tfolderName.Substring(0, 4) + ".." : tfolderName;
+                            string navFolderName = PublicClass.navList[i].FolderName;
+                            navFolderName = navFolderName.Length > 4 ? navFolderName.Substring(0, 4) + ".." : navFolderName;
                             this.navList.Add(new NavTab
                             {
                                 FolderID = PublicClass.navList[i].FolderID,
-                                FolderName = tfolderName,
+                                FolderName = navFolderName,
                                 Index = PublicClass.navList[i].Index,
                                 ToolTips = PublicClass.navList[i].ToolTips
                             });

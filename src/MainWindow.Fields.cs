@@ -236,7 +236,7 @@ namespace PersonDiskApp
             public TextBlock SizeElem { set; get; }
             public TextBlock StateElem { set; get; }
             public System.Windows.Controls.Border ProgressElem { set; get; }
-            public System.Windows.Controls.Button OpeateElem { set; get; }
+            public System.Windows.Controls.Button OperateElem { set; get; }
         }
         private static CreateFolderWindow dialogs = null;
         private static UpdateFolderWindow u_dialogs_1 = null;

@@ -577,7 +577,7 @@ namespace PersonDiskApp
         {
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "logout";
             mbWindow.tipsIconUrl = string.Format("{0}\\Images\\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否注销登录并关闭程序？";
@@ -638,7 +638,7 @@ namespace PersonDiskApp
             this.bdTransport.Height = this.gMain.ActualHeight - 34 + 18;
             #endregion
 
-            interfaceType = 2;
+            windowSizeState = 2;
         }
 
         /// <summary>
@@ -686,7 +686,7 @@ namespace PersonDiskApp
             this.bdTransport.Height = this.gMain.ActualHeight - 34 - 18;
             #endregion
 
-            interfaceType = 1;
+            windowSizeState = 1;
         }
 
 
@@ -697,12 +697,12 @@ namespace PersonDiskApp
         /// <param name="e"></param>
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.ClickCount == 2 && interfaceType == 1)   //最小状态下双击界面
+            if (e.ClickCount == 2 && windowSizeState == 1)   //最小状态下双击界面
             {
                 btnMax_Click(null, null);
                 return;
             }
-            else if (e.ClickCount == 2 && interfaceType == 2)  //最大状态下双击界面
+            else if (e.ClickCount == 2 && windowSizeState == 2)  //最大状态下双击界面
             {
                 btnRoll_Click(null, null);
                 return;

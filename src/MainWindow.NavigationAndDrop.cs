@@ -29,9 +29,9 @@ namespace PersonDiskApp
         private void commonSortMethod(string sortName, bool callback)
         {
             //listView模式
-            Image img1 = GetChildObject<Image>(this.filesListView, "FileNameSortImg");
-            Image img2 = GetChildObject<Image>(this.filesListView, "FileSizeSortImg");
-            Image img3 = GetChildObject<Image>(this.filesListView, "UpdateTimeSortImg");
+            Image fileNameSortImg = GetChildObject<Image>(this.filesListView, "FileNameSortImg");
+            Image fileSizeSortImg = GetChildObject<Image>(this.filesListView, "FileSizeSortImg");
+            Image updateTimeSortImg = GetChildObject<Image>(this.filesListView, "UpdateTimeSortImg");
             switch (sortName)
             {
                 case "FileName":
@@ -47,12 +47,12 @@ namespace PersonDiskApp
                     {
                         if (PublicClass.sortValue.Equals("DESC"))
                         {
-                            img1.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            fileNameSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "ASC";
                         }
                         else
                         {
-                            img1.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            fileNameSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "DESC";
                         }
                     }
@@ -60,10 +60,10 @@ namespace PersonDiskApp
                     {
                         PublicClass.sortFlag = "FileName";
                         PublicClass.sortValue = "DESC";
-                        img1.Source=new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
-                        img1.Visibility = Visibility.Visible;
-                        img2.Visibility = Visibility.Hidden;
-                        img3.Visibility = Visibility.Hidden;
+                        fileNameSortImg.Source=new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                        fileNameSortImg.Visibility = Visibility.Visible;
+                        fileSizeSortImg.Visibility = Visibility.Hidden;
+                        updateTimeSortImg.Visibility = Visibility.Hidden;
                     }
                     break;
                 case "FileSize":
@@ -79,12 +79,12 @@ namespace PersonDiskApp
                     {
                         if (PublicClass.sortValue.Equals("DESC"))
                         {
-                            img2.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            fileSizeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "ASC";
                         }
                         else
                         {
-                            img2.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            fileSizeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "DESC";
                         }
                     }
@@ -92,10 +92,10 @@ namespace PersonDiskApp
                     {
                         PublicClass.sortFlag = "FileSize";
                         PublicClass.sortValue = "DESC";
-                        img2.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
-                        img1.Visibility = Visibility.Hidden;
-                        img2.Visibility = Visibility.Visible;
-                        img3.Visibility = Visibility.Hidden;
+                        fileSizeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                        fileNameSortImg.Visibility = Visibility.Hidden;
+                        fileSizeSortImg.Visibility = Visibility.Visible;
+                        updateTimeSortImg.Visibility = Visibility.Hidden;
                     }
                     break;
                 case "UpdateTime":
@@ -111,12 +111,12 @@ namespace PersonDiskApp
                     {
                         if (PublicClass.sortValue.Equals("DESC"))
                         {
-                            img3.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            updateTimeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/ascIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "ASC";
                         }
                         else
                         {
-                            img3.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                            updateTimeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
                             PublicClass.sortValue = "DESC";
                         }
                     }
@@ -124,10 +124,10 @@ namespace PersonDiskApp
                     {
                         PublicClass.sortFlag = "UpdateTime";
                         PublicClass.sortValue = "DESC";
-                        img3.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
-                        img1.Visibility = Visibility.Hidden;
-                        img2.Visibility = Visibility.Hidden;
-                        img3.Visibility = Visibility.Visible;
+                        updateTimeSortImg.Source = new BitmapImage(new Uri(string.Format("{0}/Images/descIcon.png", System.Windows.Forms.Application.StartupPath)));
+                        fileNameSortImg.Visibility = Visibility.Hidden;
+                        fileSizeSortImg.Visibility = Visibility.Hidden;
+                        updateTimeSortImg.Visibility = Visibility.Visible;
                     }
                     break;
             }
@@ -218,8 +218,7 @@ namespace PersonDiskApp
                 navList.Clear();
                 if (PublicClass.getMode == 1)//搜索状态
                 {
-                    string folderName = file.FileName;
-                    PublicClass.AddNavTab(PublicClass.folderID, folderName);
+                    PublicClass.AddNavTab(PublicClass.folderID, file.FileName);
                     PublicClass.navTabIndex++;
                 }
                 else
@@ -241,27 +240,27 @@ namespace PersonDiskApp
                     }
                 }
 
-                int t_i = PublicClass.navList.Count - PublicClass.navMaxItemCount;
-                t_i = t_i > 0 ? t_i : 0;
-                if (t_i > 0)
+                int hiddenCount = PublicClass.navList.Count - PublicClass.navMaxItemCount;
+                hiddenCount = hiddenCount > 0 ? hiddenCount : 0;
+                if (hiddenCount > 0)
                 {
                     navList.Clear();
-                    string str = "";
-                    for (int k = 0; k < t_i; k++)
+                    string tooltips = "";
+                    for (int k = 0; k < hiddenCount; k++)
                     {
-                        if (k == t_i - 1)
+                        if (k == hiddenCount - 1)
                         {
-                            str += PublicClass.navList[k].FolderName;
+                            tooltips += PublicClass.navList[k].FolderName;
                         }
                         else
                         {
-                            str += PublicClass.navList[k].FolderName + "/";
+                            tooltips += PublicClass.navList[k].FolderName + "/";
                         }
                     }
-                    navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = str });
+                    navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = tooltips });
                 }
 
-                for (int j = t_i; j < PublicClass.navList.Count; j++)
+                for (int j = hiddenCount; j < PublicClass.navList.Count; j++)
                 {
                     string navFolderName = PublicClass.navList[j].FolderName;
                     navFolderName = navFolderName.Length > 4 ? navFolderName.Substring(0, 4) + ".." : navFolderName;
@@ -352,24 +351,24 @@ namespace PersonDiskApp
                 navList.Clear();
                 //去掉当前路径选择项后面所有的路径节点
                 PublicClass.DelNavTab(nav.Index);
-                int t_i = PublicClass.navList.Count - PublicClass.navMaxItemCount;
-                if (t_i > 0)
+                int hiddenCount = PublicClass.navList.Count - PublicClass.navMaxItemCount;
+                if (hiddenCount > 0)
                 {
-                    string str = "";
-                    for (int k = 0; k < t_i; k++)
+                    string tooltips = "";
+                    for (int k = 0; k < hiddenCount; k++)
                     {
-                        if (k == t_i - 1)
+                        if (k == hiddenCount - 1)
                         {
-                            str += PublicClass.navList[k].FolderName;
+                            tooltips += PublicClass.navList[k].FolderName;
                         }
                         else
                         {
-                            str += PublicClass.navList[k].FolderName + "/";
+                            tooltips += PublicClass.navList[k].FolderName + "/";
                         }
                     }
-                    navList.Add(new NavTab() { FolderID = "-1", FolderName = "...", ToolTips = str });
+                    navList.Add(new NavTab() { FolderID = "-1", FolderName = "...", ToolTips = tooltips });
 
-                    for (int k = t_i; k < PublicClass.navList.Count; k++)
+                    for (int k = hiddenCount; k < PublicClass.navList.Count; k++)
                     {
                         string navFolderName = PublicClass.navList[k].FolderName;
                         navFolderName = navFolderName.Length > 4 ? navFolderName.Substring(0, 4) + ".." : navFolderName;
@@ -413,27 +412,27 @@ namespace PersonDiskApp
         private void ReloadNavList()
         {
             navList.Clear();
-            int t_i = PublicClass.navList.Count - PublicClass.navMaxItemCount;
-            t_i = t_i > 0 ? t_i : 0;
-            if (t_i > 0)
+            int hiddenCount = PublicClass.navList.Count - PublicClass.navMaxItemCount;
+            hiddenCount = hiddenCount > 0 ? hiddenCount : 0;
+            if (hiddenCount > 0)
             {
                 navList.Clear();
-                string str = "";
-                for (int k = 0; k < t_i; k++)
+                string tooltips = "";
+                for (int k = 0; k < hiddenCount; k++)
                 {
-                    if (k == t_i - 1)
+                    if (k == hiddenCount - 1)
                     {
-                        str += PublicClass.navList[k].FolderName;
+                        tooltips += PublicClass.navList[k].FolderName;
                     }
                     else
                     {
-                        str += PublicClass.navList[k].FolderName + "/";
+                        tooltips += PublicClass.navList[k].FolderName + "/";
                     }
                 }
-                navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = str });
+                navList.Add(new NavTab { FolderID = "-1", FolderName = "...", ToolTips = tooltips });
             }
 
-            for (int j = t_i; j < PublicClass.navList.Count; j++)
+            for (int j = hiddenCount; j < PublicClass.navList.Count; j++)
             {
                 string navFolderName = PublicClass.navList[j].FolderName;
                 navFolderName = navFolderName.Length > 4 ? navFolderName.Substring(0, 4) + ".." : navFolderName;
@@ -520,17 +519,15 @@ namespace PersonDiskApp
                     {
                         for (int i = 0; i < res.Count; i++)
                         {
-                            string IconUrl = "";
-                            int __type = Upload.GetFileType(res[i].Suffix);
-                            switch (__type)
+                            string iconUrl = "";
+                            switch (Upload.GetFileType(res[i].Suffix))
                             {
-                                case 1: IconUrl = "/Images/doc_30.png"; break;
-                                case 2: IconUrl = "/Images/video_30.png"; break;
-                                case 3: IconUrl = "/Images/music_30.png"; break;
-                                case 4: IconUrl = "/Images/picture_30.png"; break;
+                                case 1: iconUrl = "/Images/doc_30.png"; break;
+                                case 2: iconUrl = "/Images/video_30.png"; break;
+                                case 3: iconUrl = "/Images/music_30.png"; break;
+                                case 4: iconUrl = "/Images/picture_30.png"; break;
                                 case 5:
-                                    string lower_suffix = res[i].Suffix.ToLower();
-                                    switch (lower_suffix)
+                                    switch (res[i].Suffix.ToLower())
                                     {
                                         case "rar":
                                         case "zip":
@@ -550,8 +547,8 @@ namespace PersonDiskApp
                                         case "z":
                                         case "zipx":
                                         case "001":
-                                            IconUrl = "/Images/zip_30.png"; break;
-                                        default: IconUrl = "/Images/orther_30.png"; break;
+                                            iconUrl = "/Images/zip_30.png"; break;
+                                        default: iconUrl = "/Images/orther_30.png"; break;
                                     }
                                     break;
                             }
@@ -560,7 +557,7 @@ namespace PersonDiskApp
                                 new UploadFileInfo()
                                 {
                                     FileName = res[i].FileName,
-                                    FileIconUrl = IconUrl,
+                                    FileIconUrl = iconUrl,
                                     FileID = res[i].FileID,
                                     FileSize = "0B/" + PublicClass.SizeTranslate(res[i].Blocks == null ? 0 : res[i].Blocks[0].TotalSize),
                                     FilePath = res[i].FilePath,
@@ -607,9 +604,9 @@ namespace PersonDiskApp
                         operateFiles.Clear();
                         this.btnAllSelect.Style = this.FindResource("checkbox_uncheck") as Style;
                         this.btnAllSelect.Tag = "0";
-                        TextBlock tb3 = this.GetChildObject<TextBlock>(btnAllOperate_Upload, "tb");
+                        TextBlock stateText = this.GetChildObject<TextBlock>(btnAllOperate_Upload, "tb");
                         btnAllOperate_Upload.Tag = "1";
-                        tb3.Text = "全部暂停";
+                        stateText.Text = "全部暂停";
                         uploadTimer.Start();
                         Upload.isCutDown = false;
                         if (Upload.uploadState == "QUEUE")

@@ -284,8 +284,7 @@ namespace PersonDiskApp
                     if (PublicClass.getMode == 1)
                     {
                         ////Brower根目录
-                        string currName = item.FileName;
-                        PublicClass.AddNavTab(PublicClass.folderID, currName);
+                        PublicClass.AddNavTab(PublicClass.folderID, item.FileName);
                         PublicClass.navTabIndex++;
                     }
                     else
@@ -478,7 +477,7 @@ namespace PersonDiskApp
         {
             if (string.IsNullOrEmpty(folderName.Trim()))
             {
-                u_dialogs_1.ShowErrorTips(12);
+                u_dialogs_1.ShowErrorTips((int)ErrorFlag.canotEmpty);
                 return;
             }
 
@@ -487,7 +486,7 @@ namespace PersonDiskApp
             if (r.Match(folderName).Success)
             {
                 int state = DataHandle.UpdateFolderName(folderID, Uri.EscapeDataString(Uri.EscapeDataString(folderName.Trim())));
-                if (state == 1)
+                if (state == (int)ErrorFlag.success)
                 {
                     u_dialogs_1.CloseWindowForm();
                     operateFiles.Clear();
@@ -500,7 +499,7 @@ namespace PersonDiskApp
             }
             else
             {
-                u_dialogs_1.ShowErrorTips(11);
+                u_dialogs_1.ShowErrorTips((int)ErrorFlag.canotUseParticular);
             }
         }
 
@@ -511,7 +510,7 @@ namespace PersonDiskApp
         {
             if (string.IsNullOrEmpty(fileName.Trim()))
             {
-                u_dialogs_2.ShowErrorTips(12);
+                u_dialogs_2.ShowErrorTips((int)ErrorFlag.canotEmpty);
                 return;
             }
 
@@ -520,7 +519,7 @@ namespace PersonDiskApp
             if (r.Match(fileName).Success)
             {
                 int state = DataHandle.UpdateFileInfo(fileID, Uri.EscapeDataString(Uri.EscapeDataString(fileName.Trim())));
-                if (state == 1)
+                if (state == (int)ErrorFlag.success)
                 {
                     u_dialogs_2.CloseWindowForm();
                     operateFiles.Clear();
@@ -533,7 +532,7 @@ namespace PersonDiskApp
             }
             else
             {
-                u_dialogs_2.ShowErrorTips(11);
+                u_dialogs_2.ShowErrorTips((int)ErrorFlag.canotUseParticular);
             }
         }
 
@@ -560,12 +559,12 @@ namespace PersonDiskApp
 
             if (curFile != null && !curFile.State.StartsWith("ERROR"))
             {
-                UploadFileInfo userInfo = null;
+                UploadFileInfo info = null;
                 for (int i = 0; i < uploadFilesList.Count; i++)
                 {
                     if (uploadFilesList[i].FileID.Equals(fileID))
                     {
-                        userInfo = uploadFilesList[i];
+                        info = uploadFilesList[i];
                         break;
                     }
                 }
@@ -578,10 +577,10 @@ namespace PersonDiskApp
                 if (curFile.State.Equals("INQUEUE") || curFile.State.Equals("UPLOADING"))
                 {
                     Upload.StopUpload(fileID);
-                    userInfo.OperateImg = "Images/btnPause.png";
-                    userInfo.OperateImgHover = "Images/btnPause_Click.png";
-                    userInfo.OperateTips = "开始";
-                    userInfo.State = "暂停中...";
+                    info.OperateImg = "Images/btnPause.png";
+                    info.OperateImgHover = "Images/btnPause_Click.png";
+                    info.OperateTips = "开始";
+                    info.State = "暂停中...";
 
                     //判断是否需要显示全部暂停
                     bool canShowOpAll = false;
@@ -603,21 +602,21 @@ namespace PersonDiskApp
                 else
                 {
                     uploadTimer.Start();
-                    userInfo.OperateImg = "Images/btnContinue.png";
-                    userInfo.OperateImgHover = "Images/btnContnue_Click.png";
-                    userInfo.OperateTips = "暂停";
+                    info.OperateImg = "Images/btnContinue.png";
+                    info.OperateImgHover = "Images/btnContnue_Click.png";
+                    info.OperateTips = "暂停";
 
                     if (Upload.file == null)
                     {
-                        userInfo.State = "上传中...";
+                        info.State = "上传中...";
                     }
-                    else if (userInfo.FileID.Equals(Upload.file.FileID))
+                    else if (info.FileID.Equals(Upload.file.FileID))
                     {
-                        userInfo.State = "上传中...";
+                        info.State = "上传中...";
                     }
                     else
                     {
-                        userInfo.State = "等待上传中...";
+                        info.State = "等待上传中...";
                     }
 
                     Upload.isCutDown = false;
@@ -659,9 +658,9 @@ namespace PersonDiskApp
 
         private void btnListOpen_Click(object sender, RoutedEventArgs e)
         {
-            string fileID = ((System.Windows.Controls.Button)(e.OriginalSource)).Tag.ToString();
+            string filePath = ((System.Windows.Controls.Button)(e.OriginalSource)).Tag.ToString();
 
-            System.IO.FileInfo file = new System.IO.FileInfo(fileID);
+            System.IO.FileInfo file = new System.IO.FileInfo(filePath);
 
             System.Diagnostics.Process.Start(file.DirectoryName);
         }

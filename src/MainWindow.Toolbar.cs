@@ -49,20 +49,20 @@ namespace PersonDiskApp
 
                 for (int i = 0; i < newList.Count; i++)
                 {
-                    string iconUrl_64 = "";
+                    string iconUrl = "";
                     switch (Upload.GetFileType(newList[i].Suffix))
                     {
                         case 1://文档类型
-                            iconUrl_64 = "/Images/doc_30.png";
+                            iconUrl = "/Images/doc_30.png";
                             break;
                         case 2://视频类型
-                            iconUrl_64 = "/Images/video_30.png";
+                            iconUrl = "/Images/video_30.png";
                             break;
                         case 3://音频类型
-                            iconUrl_64 = "/Images/music_30.png";
+                            iconUrl = "/Images/music_30.png";
                             break;
                         case 4://图片类型
-                            iconUrl_64 = "/Images/picture_30.png";
+                            iconUrl = "/Images/picture_30.png";
                             break;
                         case 5://压缩包类型
                             switch (newList[i].Suffix.ToLower())
@@ -85,17 +85,17 @@ namespace PersonDiskApp
                                 case "z":
                                 case "zipx":
                                 case "001":
-                                    iconUrl_64 = "/Images/zip_30.png";
+                                    iconUrl = "/Images/zip_30.png";
                                     break;
                                 default:
-                                    iconUrl_64 = "/Images/orther_30.png";
+                                    iconUrl = "/Images/orther_30.png";
                                     break;
                             }
                             break;
                     }
 
                     //指向绑定的上传队列
-                    uploadFilesList.Add(new UploadFileInfo() { FileName = newList[i].FileName, FileIconUrl = iconUrl_64, FileID = newList[i].FileID, fileSize = "0B/" + PublicClass.SizeTranslate(newList[i].Blocks[0].TotalSize), FilePath = newList[i].FilePath, Width = "0", IconWidth = "12", State = "等待上传中...", Pid = PublicClass.folderID, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
+                    uploadFilesList.Add(new UploadFileInfo() { FileName = newList[i].FileName, FileIconUrl = iconUrl, FileID = newList[i].FileID, fileSize = "0B/" + PublicClass.SizeTranslate(newList[i].Blocks[0].TotalSize), FilePath = newList[i].FilePath, Width = "0", IconWidth = "12", State = "等待上传中...", Pid = PublicClass.folderID, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
                 }
 
                 //显示传输列表（图标，上传，下载）
@@ -247,8 +247,8 @@ namespace PersonDiskApp
 
                         if (flag)
                         {
-                            string FileName = (dirDropList[t]).FileName;
-                            string filePath = string.Format(@"{0}\{1}", fbd.SelectedPath, FileName);
+                            string fileName = (dirDropList[t]).FileName;
+                            string filePath = string.Format(@"{0}\{1}", fbd.SelectedPath, fileName);
 
                             //文件同名，文件自动重命名
                             int dotIndex = dirDropList[t].FileName.LastIndexOf(".");
@@ -258,32 +258,32 @@ namespace PersonDiskApp
                             {
                                 for (int i = 1; ; i++)
                                 {
-                                    FileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", file_name, i, file_suffix) : string.Format("{0}({1})", file_name, i);
-                                    string filePath_temp = string.Format(@"{0}\{1}", fbd.SelectedPath, FileName);
-                                    string filePath_part_temp = string.Format(@"{0}\{1}.part", fbd.SelectedPath, FileName);
+                                    fileName = dotIndex >= 0 ? string.Format("{0}({1}).{2}", file_name, i, file_suffix) : string.Format("{0}({1})", file_name, i);
+                                    string filePath_temp = string.Format(@"{0}\{1}", fbd.SelectedPath, fileName);
+                                    string filePath_part_temp = string.Format(@"{0}\{1}.part", fbd.SelectedPath, fileName);
                                     if (!File.Exists(filePath_temp) && !File.Exists(filePath_part_temp)) break;
                                 }
                             }
 
                             //先插表，再加入下载列表
-                            Download.InsertFileInfo(dirDropList[t].DownPath, dirDropList[t].FileID, dirDropList[t].FilePath, FileName, dirDropList[t].FileSize, dirDropList[t].FileType);
+                            Download.InsertFileInfo(dirDropList[t].DownPath, dirDropList[t].FileID, dirDropList[t].FilePath, fileName, dirDropList[t].FileSize, dirDropList[t].FileType);
 
 
                             //绑定数据
-                            string iconUrl_64 = "";
+                            string iconUrl = "";
                             switch (dirDropList[t].FileType)
                             {
                                 case 1://文档类型
-                                    iconUrl_64 = "/Images/doc_30.png";
+                                    iconUrl = "/Images/doc_30.png";
                                     break;
                                 case 2://视频类型
-                                    iconUrl_64 = "/Images/video_30.png";
+                                    iconUrl = "/Images/video_30.png";
                                     break;
                                 case 3://音频类型
-                                    iconUrl_64 = "/Images/music_30.png";
+                                    iconUrl = "/Images/music_30.png";
                                     break;
                                 case 4://图片类型
-                                    iconUrl_64 = "/Images/picture_30.png";
+                                    iconUrl = "/Images/picture_30.png";
                                     break;
                                 case 5://压缩包类型
                                     switch (file_suffix.ToLower())
@@ -306,16 +306,16 @@ namespace PersonDiskApp
                                         case "z":
                                         case "zipx":
                                         case "001":
-                                            iconUrl_64 = "/Images/zip_30.png";
+                                            iconUrl = "/Images/zip_30.png";
                                             break;
                                         default:
-                                            iconUrl_64 = "/Images/orther_30.png";
+                                            iconUrl = "/Images/orther_30.png";
                                             break;
                                     }
                                     break;
                             }
 
-                            downFilesList.Add(new DownFileInfo() { FileID = dirDropList[t].FileID, FileName = dirDropList[t].FileName, FileIconUrl = iconUrl_64, FileSize = "0B/" + PublicClass.SizeTranslate(dirDropList[t].FileSize), State = "等待下载中...", Width = "0", IconWidth = "12", DirPath = fbd.SelectedPath, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
+                            downFilesList.Add(new DownFileInfo() { FileID = dirDropList[t].FileID, FileName = dirDropList[t].FileName, FileIconUrl = iconUrl, FileSize = "0B/" + PublicClass.SizeTranslate(dirDropList[t].FileSize), State = "等待下载中...", Width = "0", IconWidth = "12", DirPath = fbd.SelectedPath, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
 
                         }
 
@@ -383,16 +383,16 @@ namespace PersonDiskApp
 
             if (operateFiles.Count > 0)
             {
-                string tem = "";
+                string fileIDs = "";
                 for (int i = 0; i < operateFiles.Count; i++)
                 {
                     if (operateFiles[i].FileType == 0)
                     {
-                        tem += (operateFiles[i].FileID + ",2|");
+                        fileIDs += (operateFiles[i].FileID + ",2|");
                     }
                     else
                     {
-                        tem += (operateFiles[i].FileID + ",1|");
+                        fileIDs += (operateFiles[i].FileID + ",1|");
                     }
                 }
 
@@ -402,7 +402,7 @@ namespace PersonDiskApp
                 mbWindow.evType = "delete";
                 mbWindow.tipsIconUrl = string.Format(@"{0}\Images\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
                 mbWindow.tipsContent = "是否确认删除该文件/文件夹?";
-                mbWindow.fileIDs = tem;
+                mbWindow.fileIDs = fileIDs;
                 mbWindow.InitFormContent();
 
                 mbWindow.HandleMethod += DeleteFile;//事件触发，执行逻辑代码
@@ -454,21 +454,21 @@ namespace PersonDiskApp
 
             if (operateFiles.Count > 0)
             {
-                string tem = "";
+                string fileIDs = "";
                 for (int i = 0; i < operateFiles.Count; i++)
                 {
                     if (operateFiles[i].FileType == 0)
                     {
-                        tem += (operateFiles[i].FileID + ",2&");
+                        fileIDs += (operateFiles[i].FileID + ",2&");
                     }
                     else
                     {
-                        tem += (operateFiles[i].FileID + ",1&");
+                        fileIDs += (operateFiles[i].FileID + ",1&");
                     }
                 }
 
                 t_dialogs = new TransferWindow();
-                t_dialogs.fileIDs = tem;
+                t_dialogs.fileIDs = fileIDs;
                 t_dialogs.Owner = this;
                 t_dialogs.Transfer += TransferFiles;//事件触发
                 t_dialogs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -522,7 +522,7 @@ namespace PersonDiskApp
         {
             if (string.IsNullOrEmpty(folderName.Trim()))
             {
-                dialogs.ShowErrorTips(12);
+                dialogs.ShowErrorTips((int)ErrorFlag.canotEmpty);
                 return;
             }
 
@@ -531,7 +531,7 @@ namespace PersonDiskApp
             {
                 string uuid = "";
                 int code = DataHandle.CreateFolderInfo(PublicClass.folderID, Uri.EscapeDataString(Uri.EscapeDataString(folderName.Trim())), Guid.NewGuid().ToString(), out uuid);
-                if (code == 1)
+                if (code == (int)ErrorFlag.success)
                 {
                     dialogs.CloseWindowForm();
 
@@ -545,7 +545,7 @@ namespace PersonDiskApp
             }
             else
             {
-                dialogs.ShowErrorTips(11);
+                dialogs.ShowErrorTips((int)ErrorFlag.canotUseParticular);
             }
         }
 

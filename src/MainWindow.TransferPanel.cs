@@ -371,7 +371,7 @@ namespace PersonDiskApp
                                 if(index < uploadFilesList.Count && uploadFilesList[index] != null)
                                 {
                                     uploadFilesList[index].FileSize = PublicClass.SizeTranslate(Convert.ToDecimal(Upload.file.Blocks[0].TotalSize * (progress / 100))) + "/" + PublicClass.SizeTranslate(Convert.ToDecimal(Upload.file.Blocks[0].TotalSize));
-                                    uploadFilesList[index].Width = ((double)180 * (progress / 100)).ToString();
+                                    uploadFilesList[index].Width = (180 * (progress / 100)).ToString();
                                     if (Upload.file.State.Equals("UPLOAD-SUCCESS") || Upload.file.State.Equals("STORE-SUCCESS"))
                                     {
                                         uploadFilesList[index].State = uploadFilesList[index].State.Equals("上传完成") ? "上传完成" : "上传中...";
@@ -604,7 +604,7 @@ namespace PersonDiskApp
                                         downFilesList[index].FileSize = PublicClass.SizeTranslate(Convert.ToDecimal(Download.file.FileSize * (progress / 100))) +
                                             "/" + PublicClass.SizeTranslate(Convert.ToDecimal(Download.file.FileSize));
                                     }
-                                    downFilesList[index].Width = ((double)180 * (progress / 100)).ToString();
+                                    downFilesList[index].Width = (180 * (progress / 100)).ToString();
                                     if (Download.file.State.Equals("SUCCESS"))
                                     {
                                         downFilesList[index].State = downFilesList[index].State.Equals("下载完成") ? "下载完成" : "下载中...";

@@ -57,8 +57,8 @@ namespace PersonDiskApp
         //传输面板显示/隐藏
         private int evTransport = 1;
 
-        //页面类型（列表 = 1，平铺 = 2）
-        private int interfaceType = 1;
+        //窗口状态（常规 = 1，最大化 = 2）
+        private int windowSizeState = 1;
 
         //筛选标记（全部=1，图片=2,文档=3,视频=4,音频=5，其他=6）
         private int selectIndex = 1;
@@ -555,9 +555,9 @@ namespace PersonDiskApp
         {
             try
             {
-                Win32.ChangeWindowMessageFilter(563, 1);//WM_DROPFILES
-                Win32.ChangeWindowMessageFilter(74, 1);//WM_COPYDATA
-                Win32.ChangeWindowMessageFilter(73, 1);//WM_COPYGLOBALDATA
+                Win32.ChangeWindowMessageFilter(Win32.WM_DROPFILES, Win32.MSGFLT_ADD);
+                Win32.ChangeWindowMessageFilter(Win32.WM_COPYDATA, Win32.MSGFLT_ADD);
+                Win32.ChangeWindowMessageFilter(Win32.WM_COPYGLOBALDATA, Win32.MSGFLT_ADD);
             }
             catch (Exception ex)
             {

@@ -41,10 +41,10 @@ namespace PersonDiskApp
         protected override void OnStartup(System.Windows.StartupEventArgs e)
         {
             base.OnStartup(e);
-            MainWindow ls = new MainWindow();
+            MainWindow mainWindow = new MainWindow();
             try
             {
-                ls.Show();
+                mainWindow.Show();
             }
             catch { }
             RemoveTrayIcon();

@@ -155,7 +155,6 @@ namespace PersonDiskApp
                 strLoginServer += ipPort[i] + (i == 0 ? ":" : "/");
             }
             strLoginServer = strLoginServer.TrimEnd('/') + "/";
-            XmlDocument docx = new XmlDocument();
             SubsystemInfoResponse<List<SubsystemInfo>> subSystemInfo = JsonConvert.DeserializeObject<SubsystemInfoResponse<List<SubsystemInfo>>>(HttpGetResponse(baseAddr + "BaseApi/Global/GetSubSystemsMainServerBySubjectID?appid=261&access_token=" + norraren.cp.basic.sysbaseclass.CP_MD5Helper.GetMd5Hash("261") + "&sysIDs=261"));
             if (subSystemInfo.ErrCode == 0)
             {
@@ -174,11 +173,11 @@ namespace PersonDiskApp
         /// <summary>  
         /// 通过GET方式向指定服务器发送请求并获取响应  
         /// </summary>  
-        /// <param name="newStrHttpUrl">主机地址</param>  
+        /// <param name="strHttpUrl">主机地址</param>  
         /// <returns></returns>  
-        public static string HttpGetResponse(string newStrHttpUrl)
+        public static string HttpGetResponse(string strHttpUrl)
         {
-            HttpWebRequest request = WebRequest.Create(newStrHttpUrl) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(strHttpUrl) as HttpWebRequest;
             String response = "";
             if (request == null)
                 return "";
@@ -263,15 +262,15 @@ namespace PersonDiskApp
                 {
                     FileStream fs = new FileStream(fname, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     byte[] data = Encoding.Default.GetBytes(strErrorContent);
-                    byte[] buffer1 = new byte[data.Length + fs.Length];
-                    Array.Copy(data, 0, buffer1, 0, data.Length);
+                    byte[] buffer = new byte[data.Length + fs.Length];
+                    Array.Copy(data, 0, buffer, 0, data.Length);
                     try
                     {
-                        fs.Read(buffer1, data.Length, Convert.ToInt32(fs.Length));
+                        fs.Read(buffer, data.Length, Convert.ToInt32(fs.Length));
                     }
                     catch { }
                     fs.Seek(0, SeekOrigin.Begin);
-                    fs.Write(buffer1, 0, buffer1.Length);
+                    fs.Write(buffer, 0, buffer.Length);
                     fs.Close();
                     strErrorContent = "";
                 }
@@ -321,7 +320,7 @@ namespace PersonDiskApp
             string resultInfoTemplate = "\r\n--" + boundary + "\r\nContent-Disposition:form-data;name=\"{0}\"\r\n\r\n{1}";
             byte[] methodBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "method", "doUpload"));
             byte[] useridBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "userid", userInfo.UserID));
-            byte[] tokenBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "Guid", Upload.file.FileID));
+            byte[] guidBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "Guid", Upload.file.FileID));
             byte[] isPausedBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "isPaused", "1"));
             byte[] chunkSizeBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "chunkSize", Upload.chunkSize / 1024 / 1024));
             byte[] nameBytes = Encoding.UTF8.GetBytes(string.Format(resultInfoTemplate, "name", Upload.file.FileName));
@@ -333,7 +332,7 @@ namespace PersonDiskApp
             ms.Write(bytes, 0, bytes.Length);
             ms.Write(methodBytes, 0, methodBytes.Length);
             ms.Write(useridBytes, 0, useridBytes.Length);
-            ms.Write(tokenBytes, 0, tokenBytes.Length);
+            ms.Write(guidBytes, 0, guidBytes.Length);
             ms.Write(isPausedBytes, 0, isPausedBytes.Length);
             ms.Write(chunkSizeBytes, 0, chunkSizeBytes.Length);
             ms.Write(nameBytes, 0, nameBytes.Length);
@@ -436,17 +435,17 @@ namespace PersonDiskApp
             {
                 webResponse = downloadReq.GetResponse() as HttpWebResponse;
                 fstream = new FileStream(filePath, FileMode.Append, FileAccess.Write);
-                Stream streamNew = webResponse.GetResponseStream();
-                int by;
+                Stream responseStream = webResponse.GetResponseStream();
+                int readCount;
                 do
                 {
                     byte[] bytes = new byte[2097152];
-                    by = streamNew.Read(bytes, 0, 2097152);
-                    fstream.Write(bytes, 0, by);
-                } while (by > 0);
-                streamNew.Close();
+                    readCount = responseStream.Read(bytes, 0, 2097152);
+                    fstream.Write(bytes, 0, readCount);
+                } while (readCount > 0);
+                responseStream.Close();
                 fstream.Close();
-                streamNew.Dispose();
+                responseStream.Dispose();
                 fstream.Dispose();
                 webResponse.Close();
             }
@@ -503,9 +502,9 @@ namespace PersonDiskApp
                     writer.Close();
                 }
                 response = request.GetResponse() as HttpWebResponse;
-                using (StreamReader readersteam = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
                 {
-                    ret = readersteam.ReadToEnd();
+                    ret = reader.ReadToEnd();
                 }
                 response.Close();
             }
@@ -739,18 +738,18 @@ namespace PersonDiskApp
 
         public static void DeleteLocalTempFile(object obj)
         {
-            string msg = obj.ToString();
-            msg = msg.EndsWith("|") ? msg.Substring(0, msg.Length - 1) : msg;
-            string[] msgArray = msg.Split('|');
-            int i = msgArray.Length - 1;
+            string paths = obj.ToString();
+            paths = paths.EndsWith("|") ? paths.Substring(0, paths.Length - 1) : paths;
+            string[] pathArray = paths.Split('|');
+            int i = pathArray.Length - 1;
             while (i >= 0)
             {
                 Thread.Sleep(10);
-                if (File.Exists(msgArray[i]))
+                if (File.Exists(pathArray[i]))
                 {
                     try
                     {
-                        File.Delete(msgArray[i]);
+                        File.Delete(pathArray[i]);
                         i--;
                     }
                     catch { }
@@ -799,27 +798,27 @@ namespace PersonDiskApp
 
         public static string GetDropUrl(System.Drawing.Point p)
         {
-            StringBuilder stringBuilder = new StringBuilder(256);
-            StringBuilder stringBuilder2 = new StringBuilder(256);
-            IntPtr value = WindowFromPoint(p);
-            IntPtr value2 = GetParent(value);
-            GetClassName(value2, stringBuilder2, 50);
-            if (stringBuilder2.ToString().Equals("SHELLDLL_DefView"))
+            StringBuilder windowText = new StringBuilder(256);
+            StringBuilder className = new StringBuilder(256);
+            IntPtr pointWindow = WindowFromPoint(p);
+            IntPtr curWindow = GetParent(pointWindow);
+            GetClassName(curWindow, className, 50);
+            if (className.ToString().Equals("SHELLDLL_DefView"))
             {
-                value2 = GetParent(value2);
-                GetClassName(value2, stringBuilder2, 50);
-                if (stringBuilder2.ToString().Equals("WorkerW"))
+                curWindow = GetParent(curWindow);
+                GetClassName(curWindow, className, 50);
+                if (className.ToString().Equals("WorkerW"))
                 {
-                    GetWindowText(value2, stringBuilder, 256);
+                    GetWindowText(curWindow, windowText, 256);
                 }
                 else
                 {
-                    value2 = value;
+                    curWindow = pointWindow;
                     for (int i = 0; i < 6; i++)
                     {
-                        value2 = GetParent(value2);
+                        curWindow = GetParent(curWindow);
                     }
-                    string[] array = new string[6]
+                    string[] classChain = new string[6]
                     {
                     "WorkerW",
                     "ReBarWindow32",
@@ -830,32 +829,32 @@ namespace PersonDiskApp
                     };
                     for (int j = 0; j < 6; j++)
                     {
-                        for (IntPtr window = GetWindow(value2, 5); window != IntPtr.Zero; window = GetWindow(window, 2))
+                        for (IntPtr window = GetWindow(curWindow, (int)UCmd.GW_CHILD); window != IntPtr.Zero; window = GetWindow(window, (int)UCmd.GW_HWNDNEXT))
                         {
-                            GetClassName(window, stringBuilder2, 50);
-                            if (stringBuilder2.ToString().Equals(array[j]))
+                            GetClassName(window, className, 50);
+                            if (className.ToString().Equals(classChain[j]))
                             {
-                                value2 = window;
+                                curWindow = window;
                                 break;
                             }
                         }
                     }
-                    GetWindowText(value2, stringBuilder, 256);
+                    GetWindowText(curWindow, windowText, 256);
                 }
             }
             else
             {
-                GetClassName(value, stringBuilder2, 50);
-                if (stringBuilder2.ToString().Equals("SHELLDLL_DefView"))
+                GetClassName(pointWindow, className, 50);
+                if (className.ToString().Equals("SHELLDLL_DefView"))
                 {
-                    GetWindowText(value, stringBuilder, 256);
+                    GetWindowText(pointWindow, windowText, 256);
                 }
             }
-            if (stringBuilder.ToString() != "")
+            if (windowText.ToString() != "")
             {
-                return stringBuilder.ToString().Substring(3);
+                return windowText.ToString().Substring(3);
             }
-            return stringBuilder.ToString();
+            return windowText.ToString();
         }
     }
     #endregion

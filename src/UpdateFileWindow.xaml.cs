@@ -83,38 +83,38 @@ namespace PersonDiskApp
             this.errorTips.Visibility = Visibility.Visible;
             switch (flag)
             {
-                case -1:
+                case (int)ErrorFlag.exception:
                 {
                     this.tipsContent.Text = "操作异常，请重新尝试";
                     break;
                 }
-                case 1:
+                case (int)ErrorFlag.success:
                 {
                     //Do Nothing
                     break;
                 }
-                case 11:
+                case (int)ErrorFlag.canotUseParticular:
                     {
                         this.tipsContent.Text = "文件名不能包含下列任何";
                         this.tipsContent1.Text = "特殊字符：\\/:*?\"<>|";
                         break;
                     }
-                case 12:
+                case (int)ErrorFlag.canotEmpty:
                     {
                         this.tipsContent.Text = "文件名不能为空";
                         break;
                     }
-                case 0:
+                case (int)ErrorFlag.serviceErr:
                     {
                         this.tipsContent.Text = "待编辑文件已被删除";
                         break;
                     }
-                case 2:
+                case (int)ErrorFlag.newFolderRename:
                 {
                     this.tipsContent.Text = "文件名重复，请重新输入";
                     break;
                 }
-                case 3:
+                case (int)ErrorFlag.tokenExp:
                 {
                     this.tipsContent.Text = "token异常，请重新尝试";
                     break;

@@ -359,7 +359,6 @@ namespace PersonDiskApp
             if (Directory.Exists(dirPath))
             {
                 DirectoryInfo dir = new DirectoryInfo(dirPath);
-                DateTime dt = DateTime.Now;
                 string newID = Guid.NewGuid().ToString();
                 string retID = string.Empty;
                 string folderName = dir.Name.Length > 20 ? dir.Name.Substring(0, 20) : dir.Name;
