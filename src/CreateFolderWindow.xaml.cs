@@ -25,7 +25,7 @@ namespace PersonDiskApp
         /// <summary>
         /// 文件夹名成功赋值事件
         /// </summary>
-        public event Handler SetFolderName;
+        public event CreateFolderHandler SetFolderName;
         public CreateFolderWindow()
         {
             InitializeComponent();

@@ -107,7 +107,7 @@ namespace PersonDiskApp
             string fileid = cancelbtn.Tag.ToString();
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format("{0}\\Images\\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否确认删除该下载任务？";
@@ -214,7 +214,7 @@ namespace PersonDiskApp
             /*整个下载列表都取消*/
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format("{0}\\Images\\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否确认删除全部下载任务？";
@@ -309,7 +309,7 @@ namespace PersonDiskApp
 
             bdDownHead.Visibility = System.Windows.Visibility.Collapsed;
             lvDownFiles.Visibility = System.Windows.Visibility.Collapsed;
-            noContentTips1.Visibility = System.Windows.Visibility.Visible;
+            noTransferTips.Visibility = System.Windows.Visibility.Visible;
             noContentTipsWord.Text = "当前没有下载任务～";
 
             string[] delFileArr = delTmpFile.Split('|');
@@ -445,7 +445,7 @@ namespace PersonDiskApp
             {
                 bdFinishHead.Visibility = System.Windows.Visibility.Collapsed;
                 lvFinishFiles.Visibility = System.Windows.Visibility.Collapsed;
-                noContentTips1.Visibility = System.Windows.Visibility.Visible;
+                noTransferTips.Visibility = System.Windows.Visibility.Visible;
                 noContentTipsWord.Text = "当前没有上传/下载记录～";
             }
         }
@@ -458,7 +458,7 @@ namespace PersonDiskApp
 
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format("{0}\\Images\\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否确认删除全部上传/下载记录？";
@@ -478,7 +478,7 @@ namespace PersonDiskApp
             finishFilesList.Clear();
             bdFinishHead.Visibility = System.Windows.Visibility.Collapsed;
             lvFinishFiles.Visibility = System.Windows.Visibility.Collapsed;
-            noContentTips1.Visibility = System.Windows.Visibility.Visible;
+            noTransferTips.Visibility = System.Windows.Visibility.Visible;
             noContentTipsWord.Text = "当前没有上传/下载记录～";
 
             DataHandle.ClearStoreDownFile(1);

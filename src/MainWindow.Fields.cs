@@ -21,7 +21,7 @@ namespace PersonDiskApp
     public delegate void UpdateFileHandler(string fileID, string fileName);
     public delegate void DeleteHandler(string fileIDs);
     public delegate void TransferHandler(string fileIDs, string folderID);
-    public delegate void Handler(string folderName);
+    public delegate void CreateFolderHandler(string folderName);
     public delegate void LogoutHandler();
     /// <summary>
     /// MainWindow.xaml 的交互逻辑
@@ -239,8 +239,8 @@ namespace PersonDiskApp
             public System.Windows.Controls.Button OperateElem { set; get; }
         }
         private static CreateFolderWindow dialogs = null;
-        private static UpdateFolderWindow u_dialogs_1 = null;
-        private static UpdateFileWindow u_dialogs_2 = null;
+        private static UpdateFolderWindow u_folder_dialogs = null;
+        private static UpdateFileWindow u_file_dialogs = null;
         public static TransferWindow t_dialogs = null;
         public static PreViewWindow pre_dialogs=null;
     }

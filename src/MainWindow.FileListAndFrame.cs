@@ -100,7 +100,6 @@ namespace PersonDiskApp
             cbTiling.Clear();
             string strRequest = "";
             string strTiling = "";
-            string strFiling = "";     //临时保存平铺物理地址
             double listViewWidth = ListViewLayoutManager.ListViewLayoutManager.len;
 
             try
@@ -179,7 +178,6 @@ namespace PersonDiskApp
                             foreach (FileInfo item in mfList[0].Data[0].FileList)
                             {
                                 item.FileName = System.Uri.UnescapeDataString(item.FileName);
-                                item.FileSize = item.FileSize;
                                 item.StrFileSize = PublicClass.SizeTranslate(item.FileSize);
                                 item.WrapWidth = listViewWidth;
                                 item.WordWidth = listViewWidth - 160.0;
@@ -367,7 +365,6 @@ namespace PersonDiskApp
                         foreach (FileInfo item in miList[0].Data)
                         {
                             item.StrFileSize = PublicClass.SizeTranslate(item.FileSize);
-                            item.FileSize = item.FileSize;
                             item.FileName = System.Uri.UnescapeDataString(item.FileName);
                             item.WrapWidth = listViewWidth;
                             item.WordWidth = listViewWidth - 160.0;
@@ -734,14 +731,14 @@ namespace PersonDiskApp
                 case 2: //上传完成
                     if (uploadFilesList.Count == 0)
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Visible;
+                        noTransferTips.Visibility = System.Windows.Visibility.Visible;
                         noContentTipsWord.Text = "当前没有上传任务～";
                         bdUploadHead.Visibility = System.Windows.Visibility.Collapsed;
                         lvUploadFiles.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Collapsed;
+                        noTransferTips.Visibility = System.Windows.Visibility.Collapsed;
                         bdUploadHead.Visibility = System.Windows.Visibility.Visible;
                         lvUploadFiles.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -749,14 +746,14 @@ namespace PersonDiskApp
                 case 3: //下载                   
                     if (downFilesList.Count == 0)
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Visible;
+                        noTransferTips.Visibility = System.Windows.Visibility.Visible;
                         noContentTipsWord.Text = "当前没有下载任务～";
                         bdDownHead.Visibility = System.Windows.Visibility.Collapsed;
                         lvDownFiles.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Collapsed;
+                        noTransferTips.Visibility = System.Windows.Visibility.Collapsed;
                         bdDownHead.Visibility = System.Windows.Visibility.Visible;
                         lvDownFiles.Visibility = System.Windows.Visibility.Visible;
                     }
@@ -765,14 +762,14 @@ namespace PersonDiskApp
                 default:
                     if (finishFilesList.Count == 0)
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Visible;
+                        noTransferTips.Visibility = System.Windows.Visibility.Visible;
                         noContentTipsWord.Text = "当前没有上传/下载记录～";
                         bdFinishHead.Visibility = System.Windows.Visibility.Collapsed;
                         lvFinishFiles.Visibility = System.Windows.Visibility.Collapsed;
                     }
                     else
                     {
-                        noContentTips1.Visibility = System.Windows.Visibility.Collapsed;
+                        noTransferTips.Visibility = System.Windows.Visibility.Collapsed;
                         bdFinishHead.Visibility = System.Windows.Visibility.Visible;
                         lvFinishFiles.Visibility = System.Windows.Visibility.Visible;
                     }

@@ -155,34 +155,34 @@ namespace PersonDiskApp
 
                     if (file.FileType == 0)
                     {
-                        u_dialogs_1 = new UpdateFolderWindow();
-                        u_dialogs_1.FolderID = file.FileID;
-                        u_dialogs_1.FolderName = file.FileName;
-                        u_dialogs_1.SetFolderName += new UpdateFolderHandler(this.UpdateFolder);
-                        u_dialogs_1.Owner = this;
-                        u_dialogs_1.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                        u_dialogs_1.InitPageContent();
-                        u_dialogs_1.ShowDialog();
+                        u_folder_dialogs = new UpdateFolderWindow();
+                        u_folder_dialogs.FolderID = file.FileID;
+                        u_folder_dialogs.FolderName = file.FileName;
+                        u_folder_dialogs.SetFolderName += new UpdateFolderHandler(this.UpdateFolder);
+                        u_folder_dialogs.Owner = this;
+                        u_folder_dialogs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                        u_folder_dialogs.InitPageContent();
+                        u_folder_dialogs.ShowDialog();
                     }
                     else
                     {
-                        u_dialogs_2 = new UpdateFileWindow();
-                        u_dialogs_2.FileID = file.FileID;
+                        u_file_dialogs = new UpdateFileWindow();
+                        u_file_dialogs.FileID = file.FileID;
                         if (file.FileName.LastIndexOf(".") < 0)
                         {
-                            u_dialogs_2.FileName = file.FileName;
-                            u_dialogs_2.Suffix = "";
+                            u_file_dialogs.FileName = file.FileName;
+                            u_file_dialogs.Suffix = "";
                         }
                         else
                         {
-                            u_dialogs_2.FileName = file.FileName.Substring(0, file.FileName.LastIndexOf("."));
-                            u_dialogs_2.Suffix = file.FileName.Substring(file.FileName.LastIndexOf("."), file.FileName.Length - file.FileName.LastIndexOf("."));
+                            u_file_dialogs.FileName = file.FileName.Substring(0, file.FileName.LastIndexOf("."));
+                            u_file_dialogs.Suffix = file.FileName.Substring(file.FileName.LastIndexOf("."), file.FileName.Length - file.FileName.LastIndexOf("."));
                         }
-                        u_dialogs_2.SetFileName += new UpdateFileHandler(this.UpdateFile);
-                        u_dialogs_2.Owner = this;
-                        u_dialogs_2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                        u_dialogs_2.InitPageContent();
-                        u_dialogs_2.ShowDialog();
+                        u_file_dialogs.SetFileName += new UpdateFileHandler(this.UpdateFile);
+                        u_file_dialogs.Owner = this;
+                        u_file_dialogs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                        u_file_dialogs.InitPageContent();
+                        u_file_dialogs.ShowDialog();
                     }
                 }
                 else

@@ -183,7 +183,7 @@ namespace PersonDiskApp
 
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format(@"{0}\Images\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = tipsContent;
@@ -203,27 +203,27 @@ namespace PersonDiskApp
 
             if (file.FileType == 0)
             {
-                u_dialogs_1 = new UpdateFolderWindow();
-                u_dialogs_1.FolderID = file.FileID;
-                u_dialogs_1.FolderName = file.FileName;
-                u_dialogs_1.SetFolderName += UpdateFolder;
-                u_dialogs_1.Owner = this;
-                u_dialogs_1.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                u_dialogs_1.InitPageContent();
-                u_dialogs_1.ShowDialog();
+                u_folder_dialogs = new UpdateFolderWindow();
+                u_folder_dialogs.FolderID = file.FileID;
+                u_folder_dialogs.FolderName = file.FileName;
+                u_folder_dialogs.SetFolderName += UpdateFolder;
+                u_folder_dialogs.Owner = this;
+                u_folder_dialogs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                u_folder_dialogs.InitPageContent();
+                u_folder_dialogs.ShowDialog();
             }
             else
             {
-                u_dialogs_2 = new UpdateFileWindow();
-                u_dialogs_2.FileID = file.FileID;
+                u_file_dialogs = new UpdateFileWindow();
+                u_file_dialogs.FileID = file.FileID;
                 int dotIndex = file.FileName.LastIndexOf(".");
-                u_dialogs_2.FileName = dotIndex < 0 ? file.FileName : file.FileName.Substring(0, dotIndex);
-                u_dialogs_2.Suffix = dotIndex < 0 ? "" : file.FileName.Substring(dotIndex);
-                u_dialogs_2.SetFileName += UpdateFile;
-                u_dialogs_2.Owner = this;
-                u_dialogs_2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                u_dialogs_2.InitPageContent();
-                u_dialogs_2.ShowDialog();
+                u_file_dialogs.FileName = dotIndex < 0 ? file.FileName : file.FileName.Substring(0, dotIndex);
+                u_file_dialogs.Suffix = dotIndex < 0 ? "" : file.FileName.Substring(dotIndex);
+                u_file_dialogs.SetFileName += UpdateFile;
+                u_file_dialogs.Owner = this;
+                u_file_dialogs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                u_file_dialogs.InitPageContent();
+                u_file_dialogs.ShowDialog();
             }
         }
 
@@ -477,7 +477,7 @@ namespace PersonDiskApp
         {
             if (string.IsNullOrEmpty(folderName.Trim()))
             {
-                u_dialogs_1.ShowErrorTips((int)ErrorFlag.canotEmpty);
+                u_folder_dialogs.ShowErrorTips((int)ErrorFlag.canotEmpty);
                 return;
             }
 
@@ -488,18 +488,18 @@ namespace PersonDiskApp
                 int state = DataHandle.UpdateFolderName(folderID, Uri.EscapeDataString(Uri.EscapeDataString(folderName.Trim())));
                 if (state == (int)ErrorFlag.success)
                 {
-                    u_dialogs_1.CloseWindowForm();
+                    u_folder_dialogs.CloseWindowForm();
                     operateFiles.Clear();
                     CommonReload(2);
                 }
                 else
                 {
-                    u_dialogs_1.ShowErrorTips(state);
+                    u_folder_dialogs.ShowErrorTips(state);
                 }
             }
             else
             {
-                u_dialogs_1.ShowErrorTips((int)ErrorFlag.canotUseParticular);
+                u_folder_dialogs.ShowErrorTips((int)ErrorFlag.canotUseParticular);
             }
         }
 
@@ -510,7 +510,7 @@ namespace PersonDiskApp
         {
             if (string.IsNullOrEmpty(fileName.Trim()))
             {
-                u_dialogs_2.ShowErrorTips((int)ErrorFlag.canotEmpty);
+                u_file_dialogs.ShowErrorTips((int)ErrorFlag.canotEmpty);
                 return;
             }
 
@@ -521,18 +521,18 @@ namespace PersonDiskApp
                 int state = DataHandle.UpdateFileInfo(fileID, Uri.EscapeDataString(Uri.EscapeDataString(fileName.Trim())));
                 if (state == (int)ErrorFlag.success)
                 {
-                    u_dialogs_2.CloseWindowForm();
+                    u_file_dialogs.CloseWindowForm();
                     operateFiles.Clear();
                     CommonReload(2);
                 }
                 else
                 {
-                    u_dialogs_2.ShowErrorTips(state);
+                    u_file_dialogs.ShowErrorTips(state);
                 }
             }
             else
             {
-                u_dialogs_2.ShowErrorTips((int)ErrorFlag.canotUseParticular);
+                u_file_dialogs.ShowErrorTips((int)ErrorFlag.canotUseParticular);
             }
         }
 
@@ -644,7 +644,7 @@ namespace PersonDiskApp
 
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format(@"{0}\Images\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否确认删除该上传任务？";
@@ -743,7 +743,7 @@ namespace PersonDiskApp
         {
             mbWindow = new MessageBoxWindow();
             mbWindow.winWidth = 360;
-            mbWindow.tipsType = 1;
+            mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
             mbWindow.evType = "delete";
             mbWindow.tipsIconUrl = string.Format(@"{0}\Images\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
             mbWindow.tipsContent = "是否确认删除全部上传任务？";
@@ -800,7 +800,7 @@ namespace PersonDiskApp
             uploadFilesList.Clear();
             bdUploadHead.Visibility = Visibility.Collapsed;
             lvUploadFiles.Visibility = Visibility.Collapsed;
-            noContentTips1.Visibility = Visibility.Visible;
+            noTransferTips.Visibility = Visibility.Visible;
             noContentTipsWord.Text = "当前没有上传任务～";
 
             System.Windows.Controls.Label text = GetChildObject<System.Windows.Controls.Label>(btnShowP, "transportText");

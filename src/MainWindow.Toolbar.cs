@@ -157,7 +157,7 @@ namespace PersonDiskApp
                 if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     IList<DropFileInfo> dirDropList = new List<DropFileInfo>();
-                    if (showMode != 1)//列表视图
+                    if (showMode != 1)//平铺视图
                     {
                         if (filesTilingView.SelectedItems.Count > 0)
                         {
@@ -180,7 +180,7 @@ namespace PersonDiskApp
                             }
                         }
                     }
-                    else//平铺视图
+                    else//列表视图
                     {
                         for (int i = operateFiles.Count - 1; i >= 0; i--)
                         {
@@ -398,7 +398,7 @@ namespace PersonDiskApp
 
                 mbWindow = new MessageBoxWindow();
                 mbWindow.winWidth = 360;
-                mbWindow.tipsType = 1;
+                mbWindow.tipsType = (int)MessageBoxType.SureAndCancel;
                 mbWindow.evType = "delete";
                 mbWindow.tipsIconUrl = string.Format(@"{0}\Images\errorTipsIcon.png", System.Windows.Forms.Application.StartupPath);
                 mbWindow.tipsContent = "是否确认删除该文件/文件夹?";

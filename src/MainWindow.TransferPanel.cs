@@ -216,14 +216,14 @@ namespace PersonDiskApp
             btnTabUpload.Style= this.FindResource("btnTabStyle_Selected") as Style;
             if (uploadFilesList.Count == 0)
             {
-                noContentTips1.Visibility = Visibility.Visible;
+                noTransferTips.Visibility = Visibility.Visible;
                 noContentTipsWord.Text = "当前没有上传任务～";
                 bdUploadHead.Visibility = Visibility.Hidden;
                 lvUploadFiles.Visibility = Visibility.Hidden;
             }
             else
             {
-                noContentTips1.Visibility = Visibility.Hidden;
+                noTransferTips.Visibility = Visibility.Hidden;
                 bdUploadHead.Visibility = Visibility.Visible;
                 lvUploadFiles.Visibility = Visibility.Visible;
             }
@@ -240,14 +240,14 @@ namespace PersonDiskApp
             btnTabDown.Style = this.FindResource("btnTabStyle_Selected") as Style;
             if (downFilesList.Count == 0)
             {
-                noContentTips1.Visibility = Visibility.Visible;
+                noTransferTips.Visibility = Visibility.Visible;
                 noContentTipsWord.Text = "当前没有下载任务～";
                 bdDownHead.Visibility = Visibility.Hidden;
                 lvDownFiles.Visibility = Visibility.Hidden;
             }
             else
             {
-                noContentTips1.Visibility = Visibility.Hidden;
+                noTransferTips.Visibility = Visibility.Hidden;
                 bdDownHead.Visibility = Visibility.Visible;
                 lvDownFiles.Visibility = Visibility.Visible;
             }
@@ -264,14 +264,14 @@ namespace PersonDiskApp
             btnTabFinish.Style = this.FindResource("btnTabStyle_Selected") as Style;
             if(finishFilesList.Count==0)
             {
-                noContentTips1.Visibility = Visibility.Visible;
+                noTransferTips.Visibility = Visibility.Visible;
                 noContentTipsWord.Text = "当前没有上传/下载记录～";
                 bdFinishHead.Visibility = Visibility.Hidden;
                 lvFinishFiles.Visibility = Visibility.Hidden;
             }
             else
             {
-                noContentTips1.Visibility = Visibility.Hidden;
+                noTransferTips.Visibility = Visibility.Hidden;
                 bdFinishHead.Visibility = Visibility.Visible;
                 lvFinishFiles.Visibility = Visibility.Visible;
             }
@@ -400,7 +400,7 @@ namespace PersonDiskApp
                                 totalUploadProgress.Width = 0;
                                 bdUploadHead.Visibility = Visibility.Hidden;
                                 lvUploadFiles.Visibility = Visibility.Hidden;
-                                noContentTips1.Visibility = Visibility.Visible;
+                                noTransferTips.Visibility = Visibility.Visible;
                                 noContentTipsWord.Text = "当前没有上传任务～";
                             }
                             if(Upload.uploadState =="WAITING")
@@ -482,7 +482,7 @@ namespace PersonDiskApp
                 {
                     bdUploadHead.Visibility = Visibility.Hidden;
                     lvUploadFiles.Visibility = Visibility.Hidden;
-                    noContentTips1.Visibility = Visibility.Visible;
+                    noTransferTips.Visibility = Visibility.Visible;
                     noContentTipsWord.Text = "当前没有上传任务～";
                 }
                 uploadFilesList.RemoveAt(delIndex_UploadList);
@@ -631,7 +631,7 @@ namespace PersonDiskApp
                                 totalDownProgress.Width = 0;
                                 bdDownHead.Visibility = Visibility.Hidden;
                                 lvDownFiles.Visibility = Visibility.Hidden;
-                                noContentTips1.Visibility = Visibility.Visible;
+                                noTransferTips.Visibility = Visibility.Visible;
                                 noContentTipsWord.Text = "当前没有下载任务～";
                             }
                             if(Download.downloadState=="WAITING")
@@ -707,7 +707,7 @@ namespace PersonDiskApp
                 {
                     bdDownHead.Visibility = Visibility.Hidden;
                     lvDownFiles.Visibility = Visibility.Hidden;
-                    noContentTips1.Visibility = Visibility.Visible;
+                    noTransferTips.Visibility = Visibility.Visible;
                     noContentTipsWord.Text = "当前没有下载任务～";
                 }
                 downFilesList.RemoveAt(delIndex_DownList);

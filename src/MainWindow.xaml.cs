@@ -539,7 +539,7 @@ namespace PersonDiskApp
             lvUploadFiles.ItemsSource = uploadFilesList;
             if (uploadFilesList.Count == 0)
             {
-                noContentTips1.Visibility = Visibility.Visible;
+                noTransferTips.Visibility = Visibility.Visible;
                 noContentTipsWord.Text = "当前没有上传任务～";
                 bdUploadHead.Visibility=Visibility.Hidden;
                 lvUploadFiles.Visibility=Visibility.Hidden;
@@ -578,7 +578,6 @@ namespace PersonDiskApp
             if (source != null)
             {
                 //注册程序打开时监视事件
-                IntPtr handle = source.Handle;
                 source.AddHook(new HwndSourceHook(WndProc));
             }
         }

@@ -130,7 +130,7 @@ namespace PersonDiskApp
                         }
                         file.State = "UPLOADING";
                         file.Chunk = j;
-                        block = GetTick(blocks[j]);
+                        block = GetChunk(blocks[j]);
                         if (DoSend(out ret))
                         {
                             UpdateProgress();
@@ -395,7 +395,7 @@ namespace PersonDiskApp
         /// </summary>
         /// <param name="_block"></param>
         /// <returns></returns>
-        public static ChunkInfo GetTick(ChunkInfo _block)
+        public static ChunkInfo GetChunk(ChunkInfo _block)
         {
             byte[] fileBytes = new byte[_block.ByteLength];
             stream.Seek(_block.StartSize, SeekOrigin.Begin);
