@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Windows;
 
@@ -272,7 +273,7 @@ namespace PersonDiskApp
                 {
                     xDoc.Load(strFile);
                     node = xDoc.DocumentElement;
-                    foreach (XmlNode xNode in node.ChildNodes)
+                    foreach (XmlNode xNode in node.ChildNodes.Cast<XmlNode>().ToList())
                     {
                         XmlNodeList list = xNode.ChildNodes;
                         if (list.Count != 8)
@@ -574,7 +575,7 @@ namespace PersonDiskApp
                 {
                     xDoc.Load(strFile);
                     node = xDoc.DocumentElement;
-                    foreach (XmlNode xNode in node.ChildNodes)
+                    foreach (XmlNode xNode in node.ChildNodes.Cast<XmlNode>().ToList())
                     {
                         XmlNodeList list = xNode.ChildNodes;
                         if (list.Count != 9)

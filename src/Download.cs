@@ -365,6 +365,11 @@ namespace PersonDiskApp
             }
             catch
             {
+                if (!File.Exists(newPath))//未生成下载文件
+                {
+                    file.State = "ERROR";
+                    DataHandle.UpdateStoreDownFile(file.DownSize);
+                }
             }
         }
 

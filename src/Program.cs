@@ -91,7 +91,7 @@ namespace PersonDiskApp
                 return;
             trayIcon = new System.Windows.Forms.NotifyIcon
             {
-                Icon = new System.Drawing.Icon("Images/notifyIcon.ico"),
+                Icon = new System.Drawing.Icon(string.Format("{0}\\Images\\notifyIcon.ico", System.Windows.Forms.Application.StartupPath)),
                 Text = "个人网盘"
             };
             trayIcon.Visible = true;

@@ -258,9 +258,10 @@ namespace PersonDiskApp
                 }
                 string fname = string.Format("{0}\\Error_logs\\ErrorTxt_{1}.txt", xmlStorePath, DateTime.Now.ToString("yyyyMMdd"));
                 strErrorContent = "\r\n" + DateTime.Now.ToString() + "\r\n" + strErrorContent;
+                FileStream fs = null;
                 try
                 {
-                    FileStream fs = new FileStream(fname, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                    fs = new FileStream(fname, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     byte[] data = Encoding.Default.GetBytes(strErrorContent);
                     byte[] buffer = new byte[data.Length + fs.Length];
                     Array.Copy(data, 0, buffer, 0, data.Length);
@@ -276,6 +277,10 @@ namespace PersonDiskApp
                 }
                 catch
                 {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
                     return;
                 }
             }
@@ -379,7 +384,7 @@ namespace PersonDiskApp
                     case "true":
                         TimeSpan timeUsed = end - start;
                         long responseSize;
-                        if (Upload.chunkSize < Upload.file.Blocks[Upload.file.Chunk].EndSize - Upload.file.Blocks[Upload.file.Chunk].StartSize)
+                        if (Upload.chunkSize > Upload.file.Blocks[Upload.file.Chunk].EndSize - Upload.file.Blocks[Upload.file.Chunk].StartSize)
                             responseSize = Upload.file.Blocks[Upload.file.Chunk].EndSize - Upload.file.Blocks[Upload.file.Chunk].StartSize;
                         else
                             responseSize = Upload.chunkSize;
@@ -742,6 +747,7 @@ namespace PersonDiskApp
             paths = paths.EndsWith("|") ? paths.Substring(0, paths.Length - 1) : paths;
             string[] pathArray = paths.Split('|');
             int i = pathArray.Length - 1;
+            int tries = 0;
             while (i >= 0)
             {
                 Thread.Sleep(10);
@@ -752,7 +758,13 @@ namespace PersonDiskApp
                         File.Delete(pathArray[i]);
                         i--;
                     }
-                    catch { }
+                    catch
+                    {
+                        if (++tries % 500 == 0)//约5秒仍被占用，放弃该文件
+                        {
+                            i--;
+                        }
+                    }
                 }
                 else
                 {

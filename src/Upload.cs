@@ -438,7 +438,7 @@ namespace PersonDiskApp
                 if (len > chunkSize)
                 {
                     //本次上传的总块数
-                    int index_TotalTime = (int)(len / chunkSize) + 1;
+                    int index_TotalTime = (int)((len + chunkSize - 1) / chunkSize);
                     //本次的结束点
                     long index_endPoint = 0;
                     //按照每一片的大小分块上传

@@ -45,7 +45,7 @@ namespace PersonDiskApp.Tests
             UploadFile half = Upload.filesList[1];
             Assert.Equal(uploads[2].FileID, half.FileID);
             Assert.Equal(1, half.Chunk);
-            Assert.Equal(3, half.Blocks.Count);
+            Assert.Equal(2, half.Blocks.Count);
             Assert.Equal(folder, half.Pid);
             Assert.Equal(10 + 2 * Upload.chunkSize, Upload.totalSize);
             Assert.Equal(Upload.chunkSize, Upload.totalUploadSize);

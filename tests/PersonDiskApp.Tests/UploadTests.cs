@@ -116,12 +116,12 @@ namespace PersonDiskApp.Tests
         }
 
         [Fact]
-        public void CutFile_GivesTwoMiBChunksAndAnEmptyLastOneForAnExactMultiple()
+        public void CutFile_GivesTwoMiBChunksAndNoEmptyLastOneForAnExactMultiple()
         {
             var exact = Upload.CutFile(LocalFile("exact.bin", 2 * Upload.chunkSize));
-            Assert.Equal(new[] { 0L, Upload.chunkSize, 2L * Upload.chunkSize }, exact.Select(c => c.StartSize));
-            Assert.Equal(new[] { (long)Upload.chunkSize, Upload.chunkSize, 0 }, exact.Select(c => c.ByteLength));
-            Assert.All(exact, c => Assert.Equal(3, c.Chunks));
+            Assert.Equal(new[] { 0L, Upload.chunkSize }, exact.Select(c => c.StartSize));
+            Assert.Equal(new[] { (long)Upload.chunkSize, Upload.chunkSize }, exact.Select(c => c.ByteLength));
+            Assert.All(exact, c => Assert.Equal(2, c.Chunks));
             var small = Assert.Single(Upload.CutFile(LocalFile("small.bin", 0)));
             Assert.Equal(1, small.Chunks);
             Assert.Equal(0, small.ByteLength);
