@@ -67,6 +67,7 @@ namespace PersonDiskApp
         public void ShowErrorTips(int flag)
         {
             this.errorTips.Visibility = System.Windows.Visibility.Visible;
+            tipsContent1.Text = "";
             switch (flag)
             {
                 case (int)ErrorFlag.canotUseParticular:

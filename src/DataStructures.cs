@@ -166,6 +166,13 @@ namespace PersonDiskApp
         }
         public bool checkFlag { get; set; }
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// 复制（列表视图与平铺视图各用一份，图标不同）
+        /// </summary>
+        public FileInfo Copy()
+        {
+            return (FileInfo)this.MemberwiseClone();
+        }
     }
     #endregion
 

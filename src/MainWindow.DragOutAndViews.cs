@@ -163,7 +163,7 @@ namespace PersonDiskApp
                             this.downFilesList.Add(new DownFileInfo()
                             {
                                 FileID = downFiles[i].FileID,
-                                FileName = downFiles[i].FileName,
+                                FileName = fileName,
                                 FileIconUrl = iconUrl,
                                 FileSize = "0B/" + PublicClass.SizeTranslate(downFiles[i].FileSize),
                                 State = "等待下载中...",
@@ -318,7 +318,7 @@ namespace PersonDiskApp
                             {
                                 if (Directory.Exists(pFilePath))
                                 {
-                                    pFilePath = String.Concat(pFilePath, "(", number, ")");
+                                    pFilePath = String.Concat(Path.GetDirectoryName(pFilePath), "\\", files[i].FileName, "(", number, ")");
                                 }
                                 else
                                 {

@@ -167,7 +167,7 @@ namespace PersonDiskApp
                                 item.checkFlag = false;
                                 item.UpdateTime = Convert.ToDateTime(item.UpdateTime).ToString("yyyy-MM-dd HH:mm");
                                 item.FileIconUrl = "/Images/folder_30.png";
-                                cbList.Add(item);
+                                cbList.Add(item.Copy());
                                 item.FileIconUrl = "/Images/folder_60.png";
                                 cbTiling.Add(item);
                             }
@@ -205,7 +205,7 @@ namespace PersonDiskApp
                                     case 1:
                                         lastFileName = item.FileName.Substring(item.FileName.LastIndexOf(".") + 1, (item.FileName.Length - item.FileName.LastIndexOf(".") - 1));
 
-                                        switch (lastFileName)
+                                        switch (lastFileName.ToLower())
                                         {
                                             case "doc":
                                             case "docx":
@@ -288,7 +288,7 @@ namespace PersonDiskApp
                                 #endregion
 
                                 item.FileIconUrl = strRequest;
-                                cbList.Add(item);
+                                cbList.Add(item.Copy());
                                 item.FileIconUrl = strTiling;
                                 cbTiling.Add(item);
                             }
@@ -392,7 +392,7 @@ namespace PersonDiskApp
                                 case 1:
                                     lastFileName = item.FileName.Substring(item.FileName.LastIndexOf(".") + 1, (item.FileName.Length - item.FileName.LastIndexOf(".") - 1));
 
-                                    switch (lastFileName)
+                                    switch (lastFileName.ToLower())
                                     {
                                         case "doc":
                                         case "docx":
@@ -474,7 +474,7 @@ namespace PersonDiskApp
                             #endregion
 
                             item.FileIconUrl = strRequest;
-                            cbList.Add(item);
+                            cbList.Add(item.Copy());
                             item.FileIconUrl = strTiling;
                             cbTiling.Add(item);
                         }

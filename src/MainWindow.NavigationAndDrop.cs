@@ -489,7 +489,15 @@ namespace PersonDiskApp
                         else if (System.IO.Directory.Exists(files[i]))
                         {
                             isFolder = true;
-                            fileCount += GetDropFileCount(files[i]);
+                            try
+                            {
+                                fileCount += GetDropFileCount(files[i]);
+                            }
+                            catch (UnauthorizedAccessException ex)//文件夹无权读取
+                            {
+                                System.Windows.MessageBox.Show(ex.Message, "温馨提示");
+                                return;
+                            }
                         }
                     }
 

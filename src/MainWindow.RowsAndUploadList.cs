@@ -104,7 +104,7 @@ namespace PersonDiskApp
                     downFilesList.Add(new DownFileInfo()
                     {
                         FileID = file.FileID,
-                        FileName = file.FileName,
+                        FileName = fileName,
                         FileIconUrl = iconUrl,
                         FileSize = "0B/" + PublicClass.SizeTranslate(file.FileSize),
                         State = "等待下载中...",
@@ -714,7 +714,7 @@ namespace PersonDiskApp
                                 uploadFilesList[i].State = "等待上传中...";
                                 uploadFilesList[i].OperateImg = "Images/btnContinue.png";
                                 uploadFilesList[i].OperateImgHover = "Images/btnContnue_Click.png";
-                                uploadFilesList[i].OperateTips = "开始";
+                                uploadFilesList[i].OperateTips = "暂停";
                                 uploadIds.Add(uploadFilesList[i].FileID);
                             }
                         }

@@ -103,8 +103,8 @@ namespace PersonDiskApp
                 int num = uploadFilesList.Count + downFilesList.Count;
                 if (num == 0) { lbl.Content = "传输列表"; btnShowP.Width = 100; }
                 if (num > 0 && num < 10) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 116; }
-                if (num >= 10 && num < 99) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 122; }
-                if (num >= 100 && num < 999) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 130; }
+                if (num >= 10 && num < 100) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 122; }
+                if (num >= 100 && num < 1000) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 130; }
                 if (num >= 1000) { lbl.Content = "传输列表(999+)"; btnShowP.Width = 140; }
 
 
@@ -315,7 +315,7 @@ namespace PersonDiskApp
                                     break;
                             }
 
-                            downFilesList.Add(new DownFileInfo() { FileID = dirDropList[t].FileID, FileName = dirDropList[t].FileName, FileIconUrl = iconUrl, FileSize = "0B/" + PublicClass.SizeTranslate(dirDropList[t].FileSize), State = "等待下载中...", Width = "0", IconWidth = "12", DirPath = fbd.SelectedPath, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
+                            downFilesList.Add(new DownFileInfo() { FileID = dirDropList[t].FileID, FileName = fileName, FileIconUrl = iconUrl, FileSize = "0B/" + PublicClass.SizeTranslate(dirDropList[t].FileSize), State = "等待下载中...", Width = "0", IconWidth = "12", DirPath = fbd.SelectedPath, OperateImg = @"Images/btnContinue.png", OperateImgHover = @"Images/btnContnue_Click.png", OperateTips = "暂停" });
 
                         }
 
@@ -331,8 +331,8 @@ namespace PersonDiskApp
                     int num = uploadFilesList.Count + downFilesList.Count;
                     if (num == 0) { lbl.Content = "传输列表"; btnShowP.Width = 100; }
                     if (num > 0 && num < 10) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 116; }
-                    if (num >= 10 && num < 99) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 122; }
-                    if (num >= 100 && num < 999) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 130; }
+                    if (num >= 10 && num < 100) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 122; }
+                    if (num >= 100 && num < 1000) { lbl.Content = "传输列表(" + num + ")"; btnShowP.Width = 130; }
                     if (num >= 1000) { lbl.Content = "传输列表(999+)"; btnShowP.Width = 140; }
 
                     lvDownFiles.Visibility = System.Windows.Visibility.Visible;
@@ -346,6 +346,10 @@ namespace PersonDiskApp
                         Download.threadDownload = new Thread(Download.DownloadMain);
                         Download.threadDownload.Start("");
                     }
+                }
+                else if (showMode != 1)
+                {
+                    operateFiles.Clear();//取消时去掉平铺视图的占位项
                 }
             }
             else

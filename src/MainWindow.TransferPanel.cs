@@ -105,7 +105,7 @@ namespace PersonDiskApp
         {
             //检测
             if (targetDpObj == null) { return null; }
-            if (targetDpObj.GetValue(dp).Equals(value) == true) { return targetDpObj; }
+            if (object.Equals(targetDpObj.GetValue(dp), value)) { return targetDpObj; }
             Visual childDpObj = null;
             //确保UI全部生成,再进行递归
             if (targetDpObj is FrameworkElement) { (targetDpObj as FrameworkElement).ApplyTemplate(); }
@@ -331,6 +331,14 @@ namespace PersonDiskApp
                                     FilePath = uploadFilesList[index].Pid
                                 });
                                 uploadFilesList.RemoveAt(index);
+                                if (delIndex_UploadList == index)
+                                {
+                                    delIndex_UploadList = -1;//待删除项已移除
+                                }
+                                else if (delIndex_UploadList > index)
+                                {
+                                    delIndex_UploadList--;//待删除项随之前移
+                                }
                                 
                                 tbFileCount.Text = (Convert.ToInt32(tbFileCount.Text) + 1).ToString();
                                 Upload.uploadState = Upload.uploadState == "IDLE"?"IDLE":"WAITING";
@@ -563,6 +571,14 @@ namespace PersonDiskApp
                                 tbFileCount.Text = (Convert.ToInt32(tbFileCount.Text) + 1).ToString();
                                 Download.downloadState = Download.downloadState == "IDLE" ? "IDLE" : "WAITING";
                                 downFilesList.RemoveAt(index);
+                                if (delIndex_DownList == index)
+                                {
+                                    delIndex_DownList = -1;//待删除项已移除
+                                }
+                                else if (delIndex_DownList > index)
+                                {
+                                    delIndex_DownList--;//待删除项随之前移
+                                }
                                 Label transportText = this.GetChildObject<Label>(btnShowP, "transportText");
                                 int listCount = uploadFilesList.Count + downFilesList.Count;
                                 if (listCount == 0)
@@ -619,7 +635,7 @@ namespace PersonDiskApp
                             if (Download.totalSize != 0)
                             {
                                 double percent = (double)Math.Round(Convert.ToDecimal(Download.totalDownSize) / Download.totalSize, 4);
-                                percent = Math.Min(100, percent);
+                                percent = Math.Min(1, percent);
                                 tbDownPercent.Text = (percent * 100).ToString() + "%";
                                 totalDownProgress.Width = 620 * percent;
                             }

@@ -81,6 +81,7 @@ namespace PersonDiskApp
         public void ShowErrorTips(int flag)
         {
             this.errorTips.Visibility = Visibility.Visible;
+            this.tipsContent1.Text = "";
             switch (flag)
             {
                 case (int)ErrorFlag.exception:
